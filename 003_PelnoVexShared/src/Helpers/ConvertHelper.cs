@@ -1,0 +1,32 @@
+using System;
+
+namespace PelnoVex.Shared.Helpers
+{
+    public static class ConvertHelper
+    {
+        public static double ConvertStringToDouble(string propertyValue)
+        {
+            return Convert.ToDouble(propertyValue.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+        }
+
+        public static double ConvertUnitToDouble(string propertyValue)
+        {
+            return Convert.ToDouble(propertyValue.Replace("em", string.Empty).Replace("px", string.Empty).Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
+        }
+
+        public static string ConvertUnitToString(double? propertyValue)
+        {
+            if (propertyValue == null)
+                return string.Empty;
+            else
+                return propertyValue.Value.ToString().Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".");
+        }
+
+        public static string GetOpacityString(int opacityPerc)
+        {
+            return (Convert.ToDouble(opacityPerc) / 100).ToString("N2").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ".");
+        }
+
+        public static string[] GetRgbaValues(string propertyValue) => propertyValue.Replace("rgba(", string.Empty).Replace(")", string.Empty).Split(',');
+    }
+}
