@@ -8,7 +8,7 @@ namespace PelnoVex.Shared.Context
 {
     public class PelnoVexContext : DbContext
     {
-        private const string DEFAULT_CONNECTION = @"Data Source=cc.db;Version=3;Password=YOUR_DB_PASSWORD;DateTimeFormat=CurrentCulture;";
+        private const string DEFAULT_CONNECTION = @"Data Source=cc.db;Version=3;DateTimeFormat=CurrentCulture;";
         public PelnoVexContext()
             : base(new System.Data.SQLite.SQLiteConnection() { ConnectionString = DEFAULT_CONNECTION }, true)
         {

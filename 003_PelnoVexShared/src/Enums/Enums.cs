@@ -107,6 +107,19 @@ namespace PelnoVex.Shared.Enums
         VerticalShrink = 8
     }
 
+    /// <summary>
+    /// Animations that need their own layout rules. Their numbers follow the stored animations
+    /// 1 to 9, so none of those gets these rules.
+    /// </summary>
+    public enum TemplateAnimationType
+    {
+        TypeWriter = 10,
+        OutSide = 11,
+        SkewInvert = 12,
+        SkewMarquee = 13,
+        Flicker = 14
+    }
+
     public enum DirectionType
     {
         Column = 1,

@@ -101,11 +101,11 @@ namespace PelnoVex.Shared.Helpers
                     return "../" + directory + "/" + filePath;
                 }
                 
-                if (pathType == PathType.Server && !string.IsNullOrEmpty(channel?.TemplatesFolderServerPath))
+                if (pathType == PathType.ServerAbsolute && !string.IsNullOrEmpty(channel?.TemplatesFolderServerPath))
                 {
                     fullPath = Path.Combine(channel.TemplatesFolderServerPath, directory, filePath);
                 }
-                else if (pathType == PathType.Server && !string.IsNullOrEmpty(channel?.TemplatesFolderPath))
+                else if (pathType == PathType.ServerAbsolute && !string.IsNullOrEmpty(channel?.TemplatesFolderPath))
                 {
                     fullPath = Path.Combine(channel.TemplatesFolderPath, directory, filePath);
                 }

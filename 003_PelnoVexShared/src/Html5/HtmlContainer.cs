@@ -46,7 +46,7 @@ namespace PelnoVex.Shared.Html5
             }
 
             // top
-            if (container.AlignTypeId == (int) Enums.Align.Top)
+            if (container.AlignTypeId == (int) Enums.AlignType.Top)
             {
                 css.Append("top: ").Append(top).Append("; ");
                 if (!string.IsNullOrEmpty(bottom))
@@ -56,7 +56,7 @@ namespace PelnoVex.Shared.Html5
             }
 
             // bottom
-            if (container.AlignTypeId == (int)Enums.Align.Bottom)
+            if (container.AlignTypeId == (int)Enums.AlignType.Bottom)
             {
                 // With bottom alignment the roles swap: AlignMargin becomes the bottom offset and
                 // OtherMargin the top offset.

@@ -123,7 +123,7 @@ namespace PelnoVex.Shared.Html5
                         {
                             // Preview uses a web path and playout uses a file path for the same
                             // stored image value.
-                            var path = FileHelper.GetImagePath(style.PropertyValue, isPreview ? PathType.Web : PathType.File);
+                            var path = FileHelper.GetImagePath(style.PropertyValue, isPreview ? PathType.LocalRelative : PathType.ServerAbsolute);
                             css.Append(style.PropertyName).Append(": ").Append("url('" + path + "')").Append("; ");
                         }
                         else
@@ -246,7 +246,7 @@ namespace PelnoVex.Shared.Html5
                 }
                 else if (!string.IsNullOrEmpty(item.TemplateText) && item.IsImage)
                 {
-                    var path = FileHelper.GetImagePath(item.TemplateText, isPreview ? PathType.Web : PathType.File);
+                    var path = FileHelper.GetImagePath(item.TemplateText, isPreview ? PathType.LocalRelative : PathType.ServerAbsolute);
                     html.Append("<img src=\"").Append(path).Append("\" width=\"100%\" style=\"display:block\" />");
                 }
                 else

@@ -28,7 +28,7 @@ namespace PelnoVex.Shared.Html5
             docBuilder.AppendLine(htmlContent.GetContentCss(content, isPreview));
             docBuilder.AppendLine("</style>");
             docBuilder.Append("<script src=\"")
-                    .Append(FileHelper.GetScriptPath("jquery.min.js", isPreview ? PathType.PreviewFile : PathType.File))
+                    .Append(FileHelper.GetScriptPath("jquery.min.js", isPreview ? PathType.LocalRelative : PathType.ServerAbsolute))
                     .AppendLine("\"></script>");
             docBuilder.AppendLine("<script type=\"text/javascript\">");
             docBuilder.AppendLine(GetGlobalVariables(content, isTest));
@@ -62,7 +62,7 @@ namespace PelnoVex.Shared.Html5
             StringBuilder cssBuilder = new StringBuilder();
             if (!string.IsNullOrEmpty(template.Font?.FilePath))
             {
-                var path = FileHelper.GetFontPath(template, isPreview ? PathType.PreviewFile : PathType.File);
+                var path = FileHelper.GetFontPath(template, isPreview ? PathType.LocalRelative : PathType.ServerAbsolute);
 
                 cssBuilder.Append("@font-face { font-family: '")
                         .Append(template.Font.Name)
