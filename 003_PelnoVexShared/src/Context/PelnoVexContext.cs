@@ -48,6 +48,7 @@ namespace PelnoVex.Shared.Context
         public DbSet<Match> Matches { get; set; }
         public DbSet<LeagueOption> LeagueOptions { get; set; }
         public DbSet<LeagueOptionMapping> LeagueOptionMappings { get; set; }
+        public DbSet<ImageSequence> ImageSequences { get; set; }
 
         #region EF
 

@@ -196,5 +196,30 @@ namespace PelnoVex.Shared.Repository
                 db.SaveChanges();
             }
         }
+
+        public List<ImageSequence> GetImageSequences(bool onlyActive)
+        {
+            using (PelnoVexContext db = new PelnoVexContext())
+            {
+                var query = db.ImageSequences.AsQueryable();
+
+                if (onlyActive)
+                {
+                    query = query.Where(t => t.IsActive);
+                }
+
+                return query.OrderBy(t => t.Name).ToList();
+            }
+        }
+
+        public void SaveImageSequence(ImageSequence imageSequence)
+        {
+            using (PelnoVexContext db = new PelnoVexContext())
+            {
+                db.ImageSequences.Attach(imageSequence);
+                db.SyncObjectState(imageSequence);
+                db.SaveChanges();
+            }
+        }
     }
 }
