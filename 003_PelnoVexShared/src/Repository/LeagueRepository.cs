@@ -54,6 +54,9 @@ namespace PelnoVex.Shared.Repository
         
         public void SaveClub(Club club)
         {
+            // As in SaveMatch: a loaded parent would be attached too and clash with a changed
+            // foreign key, so only the key is saved. SaveLeague and SaveSeason do the same.
+            club.Country = null;
             using (var context = new PelnoVexContext())
             {
                 context.Clubs.Attach(club);
@@ -77,6 +80,7 @@ namespace PelnoVex.Shared.Repository
         
         public void SaveLeague(League league)
         {
+            league.Country = null;
             using (var context = new PelnoVexContext())
             {
                 context.Leagues.Attach(league);
@@ -109,6 +113,7 @@ namespace PelnoVex.Shared.Repository
 
         public void SaveSeason(Season season)
         {
+            season.League = null;
             using (var context = new PelnoVexContext())
             {
                 context.Seasons.Attach(season);
