@@ -31,7 +31,7 @@ namespace PelnoVex.Tests
         }
 
         [Fact]
-        public void Item_is_added_with_visible_and_hidden_fields_and_router_rows_and_started()
+        public void Item_is_added_with_visible_and_hidden_fields_and_router_rows_started_and_edited()
         {
             var playlist = NewPlaylist();
             AddItem(playlist, "Headline");
@@ -50,6 +50,12 @@ namespace PelnoVex.Tests
             item.StartedAt = new DateTime(2024, 5, 1, 20, 15, 0);
             repository.SavePlaylistItem(item);
             Assert.Equal(item.StartedAt, repository.GetRunningPlaylistItems().Single(t => t.ID == item.ID).StartedAt);
+
+            // As the fields window saves the item's fields after an edit.
+            var field = item.PlaylistFields.Single(t => !t.IsHidden);
+            (field.ObjectState, field.FieldValue) = (ObjectState.Modified, "Edited");
+            repository.SavePlaylistFields(item.PlaylistFields);
+            Assert.Equal("Edited", repository.GetPlaylistItem(playlist.ID, 1).PlaylistFields.Single(t => !t.IsHidden).FieldValue);
         }
 
         [Fact]
