@@ -142,6 +142,8 @@ namespace PelnoVex.Shared.Services
                         LogHelper.LogException(ex);
                     }
                 }
+
+                client.Close();
             });
 
             StatusChanged?.Invoke(null, null);
@@ -229,7 +231,8 @@ namespace PelnoVex.Shared.Services
             byte[] header = { 0x10, 0x02 };
             byte[] footer = { 0x10, 0x03 };
 
-            return header.Concat(data).Concat(new byte[] { crcToAdd }).Concat(footer).ToArray();
+            // A DLE (0x10) inside the message is sent twice, so that it is not read as DLE ETX
+            return header.Concat(data.Concat(new byte[] { crcToAdd }).SelectMany(b => b == 0x10 ? new byte[] { 0x10, 0x10 } : new[] { b })).Concat(footer).ToArray();
         }
     }
 }
