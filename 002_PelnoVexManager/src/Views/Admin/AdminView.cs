@@ -5,7 +5,6 @@ using PelnoVex.Shared.Entities;
 using PelnoVex.Shared.Helpers;
 using PelnoVex.Shared.Repository;
 using PelnoVex.Shared.Services;
-using Casparcg.Core.Device;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;

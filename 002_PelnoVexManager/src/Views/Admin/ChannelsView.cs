@@ -32,9 +32,9 @@ namespace PelnoVex.Manager.Views.Admin
         {
             try
             {
-                // The trial limit is checked against the cached list (refreshFromDb false). One
+                // The trial limit is checked against all channels, active or not. One
                 // existing channel is already enough to block adding another.
-                if (licensingService.IsFreeVersion() && systemRepository.GetChannels(refreshFromDb: false).Count >= 1)
+                if (licensingService.IsFreeVersion() && systemRepository.GetChannels(false).Count >= 1)
                 {
                     UiHelper.ShowInfo("Trial license allows only 1 channel.", "Info");
                     return;
@@ -120,7 +120,7 @@ namespace PelnoVex.Manager.Views.Admin
             try
             {
                 // Same one-channel trial limit as Add, since a duplicate adds a channel.
-                if (licensingService.IsFreeVersion() && systemRepository.GetChannels(refreshFromDb: false).Count >= 1)
+                if (licensingService.IsFreeVersion() && systemRepository.GetChannels(false).Count >= 1)
                 {
                     UiHelper.ShowInfo("Trial license allows only 1 channel.", "Info");
                     return;
@@ -136,9 +136,9 @@ namespace PelnoVex.Manager.Views.Admin
                     CasparStatusService.Start();
                     return;
                 }
-                // The selected object is saved as New with a suffix on its name. For example,
+                // The selected object is saved as Added with a suffix on its name. For example,
                 // "Main" becomes "Main duplicate".
-                selectedItem.ObjectState = ObjectState.New;
+                selectedItem.ObjectState = ObjectState.Added;
                 selectedItem.Name += " duplicate";
 
                 systemRepository.SaveChannel(selectedItem);
@@ -156,8 +156,8 @@ namespace PelnoVex.Manager.Views.Admin
 
         private void ReloadData()
         {
-            // Reads the cached list. The grid is not reloaded from the database here.
-            var list = systemRepository.GetChannels(refreshFromDb: false);
+            // Reads all channels, active or not.
+            var list = systemRepository.GetChannels(false);
 
             dgMain.ItemsSource = list;
             if (list?.Count > 0)

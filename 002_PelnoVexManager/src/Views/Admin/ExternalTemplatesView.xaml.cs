@@ -108,7 +108,7 @@ namespace PelnoVex.Manager.Views.Admin
                 UiHelper.SetBusyState();
 
                 this.selectedItem = dgMain.SelectedItem as TemplateExternal;
-                this.selectedItem.ObjectState = ObjectState.Delete;
+                this.selectedItem.ObjectState = ObjectState.Deleted;
                 this.systemRepository.SaveExternalTemplate(this.selectedItem);
 
                 this.ReloadData();
@@ -140,9 +140,9 @@ namespace PelnoVex.Manager.Views.Admin
                 UiHelper.SetBusyState();
 
                 this.selectedItem = dgMain.SelectedItem as TemplateExternal;
-                // Marking the record New with a fresh ID makes the save add a second record
+                // Marking the record Added with a fresh ID makes the save add a second record
                 // instead of updating the first. Name gets a suffix to tell the two apart.
-                this.selectedItem.ObjectState = ObjectState.New;
+                this.selectedItem.ObjectState = ObjectState.Added;
                 this.selectedItem.ID = Guid.NewGuid().ToString();
                 this.selectedItem.Name += " duplicate";
                 this.systemRepository.SaveExternalTemplate(this.selectedItem);

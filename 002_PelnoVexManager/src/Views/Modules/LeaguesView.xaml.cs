@@ -668,7 +668,7 @@ namespace PelnoVex.Manager.Views.Modules {
         private void SaveLeagueOptions() {
             if (leagueOption == null)
                 leagueOption = new LeagueOption { ObjectState = ObjectState.Added };
-            else if (leagueOption.ObjectState == ObjectState.Unmodified)
+            else if (leagueOption.ObjectState == ObjectState.Unchanged)
                 leagueOption.ObjectState = ObjectState.Modified;
 
             leagueOption.SeasonId = selectedSeason.ID;

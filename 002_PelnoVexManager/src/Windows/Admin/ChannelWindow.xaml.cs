@@ -28,7 +28,7 @@ public partial class ChannelWindow
         // A new channel gets no id here, unlike the editor items.
         ChannelConfig = new ChannelConfig
         {
-            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.New
+            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Added
         };
 
         SetDetails();
@@ -41,10 +41,10 @@ public partial class ChannelWindow
 
         ChannelConfig = channelConfig;
 
-        // A New channel keeps its state, so saving inserts rather than updates it.
-        if (ChannelConfig.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.None)
+        // An Added channel keeps its state, so saving inserts rather than updates it.
+        if (ChannelConfig.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.Unchanged)
         {
-            ChannelConfig.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Edited;
+            ChannelConfig.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Modified;
         }
 
         SetDetails();

@@ -29,7 +29,7 @@ namespace PelnoVex.Manager.Windows.Admin
         {
             InitializeComponent();
             Title = "Add new club";
-            Club = new Club { ObjectState = ObjectState.New };
+            Club = new Club { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -38,10 +38,10 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit club";
             Club = club;
-            // Only an Unchanged entity is promoted to Changed, so a club that is still New keeps
+            // Only an Unchanged entity is promoted to Modified, so a club that is still Added keeps
             // that state and the repository inserts it.
             if (Club.ObjectState == ObjectState.Unchanged)
-                Club.ObjectState = ObjectState.Changed;
+                Club.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

@@ -25,7 +25,7 @@ namespace PelnoVex.Manager.Windows.Admin
         {
             InitializeComponent();
             Title = "Add new country";
-            Country = new Country { ObjectState = ObjectState.New };
+            Country = new Country { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -34,10 +34,10 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit country";
             Country = country;
-            // A New country stays New; only an Unchanged one is marked Changed, so the repository
+            // An Added country stays Added; only an Unchanged one is marked Modified, so the repository
             // can tell an insert from an update.
             if (Country.ObjectState == ObjectState.Unchanged)
-                Country.ObjectState = ObjectState.Changed;
+                Country.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

@@ -23,7 +23,7 @@ namespace PelnoVex.Manager.Windows.Admin
             Title = "Add new external template";
             // The ID is created here, before the first save, so a new template already has a
             // unique string key.
-            TemplateExternal = new TemplateExternal { ObjectState = ObjectState.New, ID = Guid.NewGuid().ToString() };
+            TemplateExternal = new TemplateExternal { ObjectState = ObjectState.Added, ID = Guid.NewGuid().ToString() };
             SetDetails();
         }
 
@@ -32,10 +32,10 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit external template";
             TemplateExternal = template;
-            // An Unchanged template is marked Changed so the repository updates it; a New one
+            // An Unchanged template is marked Modified so the repository updates it; an Added one
             // keeps its state.
             if (TemplateExternal.ObjectState == ObjectState.Unchanged)
-                TemplateExternal.ObjectState = ObjectState.Changed;
+                TemplateExternal.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

@@ -26,7 +26,7 @@ namespace PelnoVex.Manager.Windows.Admin
         {
             InitializeComponent();
             Title = "Add new font";
-            Font = new Font { ObjectState = ObjectState.New };
+            Font = new Font { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -35,9 +35,9 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit font";
             Font = font;
-            // Only an Unchanged font becomes Changed, which keeps New fonts as inserts.
+            // Only an Unchanged font becomes Modified, which keeps Added fonts as inserts.
             if (Font.ObjectState == ObjectState.Unchanged)
-                Font.ObjectState = ObjectState.Changed;
+                Font.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

@@ -39,7 +39,7 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
 
             Title = "Add new image sequence";
-            ImageSequence = new ImageSequence { ObjectState = ObjectState.New };
+            ImageSequence = new ImageSequence { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -50,11 +50,11 @@ namespace PelnoVex.Manager.Windows.Admin
 
             Title = "Edit image sequence";
             ImageSequence = imageSequence;
-            // An archived sequence is switched to Update as soon as the dialog opens, before any
+            // An unchanged sequence is switched to Modified as soon as the dialog opens, before any
             // save, so the change stays on the instance even if the dialog is cancelled.
-            if (ImageSequence.ObjectState == ObjectState.Archived)
+            if (ImageSequence.ObjectState == ObjectState.Unchanged)
             {
-                ImageSequence.ObjectState = ObjectState.Update;
+                ImageSequence.ObjectState = ObjectState.Modified;
             }
             SetDetails();
         }

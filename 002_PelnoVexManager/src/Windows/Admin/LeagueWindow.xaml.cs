@@ -26,7 +26,7 @@ namespace PelnoVex.Manager.Windows.Admin
         {
             InitializeComponent();
             Title = "Add new league";
-            League = new League { ObjectState = ObjectState.New };
+            League = new League { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -35,9 +35,9 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit league";
             League = league;
-            // A New league stays New; only an Unchanged one is marked Changed.
+            // An Added league stays Added; only an Unchanged one is marked Modified.
             if (League.ObjectState == ObjectState.Unchanged)
-                League.ObjectState = ObjectState.Changed;
+                League.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

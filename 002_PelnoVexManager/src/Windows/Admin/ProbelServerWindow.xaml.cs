@@ -24,7 +24,7 @@ namespace PelnoVex.Manager.Windows.Admin
         {
             InitializeComponent();
             Title = "Add new server";
-            Server = new ProbelServer { ObjectState = ObjectState.New };
+            Server = new ProbelServer { ObjectState = ObjectState.Added };
             SetDetails();
         }
 
@@ -33,9 +33,9 @@ namespace PelnoVex.Manager.Windows.Admin
             InitializeComponent();
             Title = "Edit server";
             Server = server;
-            // Only an Unchanged server is marked Changed, so a New one is still inserted.
+            // Only an Unchanged server is marked Modified, so an Added one is still inserted.
             if (Server.ObjectState == ObjectState.Unchanged)
-                Server.ObjectState = ObjectState.Changed;
+                Server.ObjectState = ObjectState.Modified;
             SetDetails();
         }
 

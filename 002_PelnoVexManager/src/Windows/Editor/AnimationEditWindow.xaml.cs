@@ -30,7 +30,7 @@ public partial class AnimationEditWindow
         // SetDetails has ids to preselect.
         ItemAnimation = new TemplateItemAnimation
         {
-            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.New,
+            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Added,
             ID = Guid.NewGuid().ToString(),
             PhaseId = 1,
             AnimationId = 1,
@@ -47,11 +47,11 @@ public partial class AnimationEditWindow
 
         ItemAnimation = animation;
 
-        // Only an untouched item is marked Edited; a New item keeps its state so it is still
+        // Only an untouched item is marked Modified; an Added item keeps its state so it is still
         // inserted rather than updated.
-        if (ItemAnimation.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.None)
+        if (ItemAnimation.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.Unchanged)
         {
-            ItemAnimation.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Edited;
+            ItemAnimation.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Modified;
         }
 
         SetDetails();

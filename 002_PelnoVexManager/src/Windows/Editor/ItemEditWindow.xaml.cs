@@ -29,10 +29,10 @@ public partial class ItemEditWindow
 
         Item = item;
 
-        // A New item keeps its state, so only an unchanged item becomes Edited.
-        if (Item.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.None)
+        // An Added item keeps its state, so only an unchanged item becomes Modified.
+        if (Item.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.Unchanged)
         {
-            Item.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Edited;
+            Item.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Modified;
         }
 
         SetDetails();

@@ -24,7 +24,7 @@ public partial class StyleEditWindow
         // A new style gets a fresh GUID string id so it can be told apart before it is stored.
         ItemStyle = new TemplateItemStyle
         {
-            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.New,
+            ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Added,
             ID = Guid.NewGuid().ToString()
         };
 
@@ -38,10 +38,10 @@ public partial class StyleEditWindow
 
         ItemStyle = style;
 
-        // Only a style in state None becomes Edited, so a New style is still inserted.
-        if (ItemStyle.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.None)
+        // Only an Unchanged style becomes Modified, so an Added style is still inserted.
+        if (ItemStyle.ObjectState == PelnoVex.Shared.Infrastructure.ObjectState.Unchanged)
         {
-            ItemStyle.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Edited;
+            ItemStyle.ObjectState = PelnoVex.Shared.Infrastructure.ObjectState.Modified;
         }
 
         SetDetails();

@@ -23,7 +23,7 @@ namespace PelnoVex.Manager.Windows.Modules
 		{
 			InitializeComponent();
 			Title = "Add new metch";
-			Match = new Match { ObjectState = ObjectState.Create };
+			Match = new Match { ObjectState = ObjectState.Added };
 			SetDetails();
 		}
 
@@ -36,10 +36,10 @@ namespace PelnoVex.Manager.Windows.Modules
 			Title = "Edit match";
 			Match = match;
 
-			// Only an untouched match is switched to Update, so a match still marked Create (or
+			// Only an untouched match is switched to Modified, so a match still marked Added (or
 			// any other state) keeps that state and is saved as before.
 			if (Match.ObjectState == ObjectState.Unchanged)
-				Match.ObjectState = ObjectState.Update;
+				Match.ObjectState = ObjectState.Modified;
 
 			SetDetails();
 		}

@@ -23,7 +23,7 @@ namespace PelnoVex.Manager.Windows.Playlist
         private readonly PlaylistRepository playlistRepository = new PlaylistRepository();
 
         /// <summary>
-        /// New-playlist mode: starts from an empty playlist marked New so the repository inserts
+        /// New-playlist mode: starts from an empty playlist marked Added so the repository inserts
         /// it.
         /// </summary>
         public PlaylistEditWindow()
@@ -32,7 +32,7 @@ namespace PelnoVex.Manager.Windows.Playlist
             this.Title = "Add new playlist";
             Playlist = new Shared.Entities.Playlist()
             {
-                ObjectState = Shared.Infrastructure.ObjectState.New
+                ObjectState = Shared.Infrastructure.ObjectState.Added
             };
             SetDetails();
         }
@@ -40,7 +40,7 @@ namespace PelnoVex.Manager.Windows.Playlist
         /// <summary>
         /// Edit mode works on the caller's instance directly, so field changes are visible to the
         /// caller even if saving fails. An Unchanged playlist is marked Modified so the repository
-        /// updates it; New stays New.
+        /// updates it; Added stays Added.
         /// </summary>
         public PlaylistEditWindow(Shared.Entities.Playlist playlist)
         {
