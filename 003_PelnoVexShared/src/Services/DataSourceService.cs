@@ -174,6 +174,9 @@ namespace PelnoVex.Shared.Services
 
         private DataTable GetFromExcelFile(DataSource dataSource)
         {
+            // ExcelDataReader falls back to code page 1252, which .NET has only once registered.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
             using (var stream = File.Open(dataSource.FilePath, FileMode.Open, FileAccess.Read))
             {
                 using (var reader = ExcelReaderFactory.CreateReader(stream))
