@@ -141,9 +141,13 @@ namespace PelnoVex.Shared.Html5
                 .Append("{ opacity: 0 }")
                 .AppendFormat(", {0});", animation.Duration);
 
-            if (animation.Delay != null || rowDelay != null)
+            if (rowDelay != null)
             {
                 fadeOut.Append(" }").AppendFormat(", {0} + index * {1}); ", animation.Delay ?? 0, rowDelay ?? 0);
+            }
+            else if (animation.Delay != null)
+            {
+                fadeOut.Append(" }").AppendFormat(", {0}); ", animation.Delay ?? 0);
             }
 
             return fadeOut.ToString();
