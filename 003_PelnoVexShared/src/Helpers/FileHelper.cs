@@ -24,7 +24,7 @@ namespace PelnoVex.Shared.Helpers
             var filePath = Path.Combine(TempDirectory, fileName);
 
             File.WriteAllText(filePath, htmlDocumentString);
-            Process.Start(filePath);
+            Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         public static string CreateTestFile(string htmlDocumentString)
