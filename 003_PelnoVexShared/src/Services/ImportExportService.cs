@@ -21,9 +21,9 @@ namespace PelnoVex.Shared.Services
             // The file path is relative to the current working directory, but the folder opened
             // next is under the application base directory; the two match only when these are the
             // same. The template name becomes the file name.
-            File.WriteAllText($"Exports\\{dto.Template.Name}.json", JsonConvert.SerializeObject(dto));
+            File.WriteAllText(Path.Combine("Exports", $"{dto.Template.Name}.json"), JsonConvert.SerializeObject(dto));
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Exports");
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
         private TemplateExportDto ExportTemplate(string templateId)
@@ -39,7 +39,7 @@ namespace PelnoVex.Shared.Services
             {
                 ID = template.ID,
                 Name = template.Name,
-                FileName = template.Name,
+                FileName = template.FileName,
                 AlignTypeId = template.AlignTypeId,
                 AlignMargin = template.AlignMargin,
                 LeftMargin = template.LeftMargin,
@@ -135,7 +135,7 @@ namespace PelnoVex.Shared.Services
 
             if (font == null)
             {
-                font = new Font() { ObjectState = ObjectState.Added };
+                font = new Font() { ObjectState = ObjectState.Added, Name = data.Font.Name, IsActive = true };
             }
             else
             {
@@ -163,7 +163,7 @@ namespace PelnoVex.Shared.Services
             }
 
             template.Name = data.Template.Name;
-            template.FileName = data.Template.Name;
+            template.FileName = data.Template.FileName;
             template.AlignTypeId = data.Template.AlignTypeId;
             template.AlignMargin = data.Template.AlignMargin;
             template.LeftMargin = data.Template.LeftMargin;
