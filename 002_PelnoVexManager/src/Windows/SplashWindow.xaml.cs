@@ -1,5 +1,6 @@
 using MahApps.Metro.Controls;
 using PelnoVex.Shared.Repository;
+using PelnoVex.Shared.Services;
 using System.ComponentModel;
 using System.Windows;
 
@@ -23,10 +24,15 @@ namespace PelnoVex.Manager.Windows
 
         /// <summary>
         /// Runs off the UI thread; the result is discarded, so the call only runs the data-source
-        /// query before the main window opens.
+        /// query before the main window opens. The schema and fixed rows come first, so a first
+        /// start creates cc.db.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
+            var databaseService = new DatabaseService();
+            databaseService.UpdateSchema();
+            databaseService.UpdateData();
+
             var systemRepository = new SystemRepository();
             systemRepository.GetDataSourceTypes(null, null);
         }
