@@ -181,7 +181,7 @@ namespace PelnoVex.Manager.Views.Admin
 
                 // Passing a folder path to Process.Start opens it in the shell's file browser. A
                 // missing folder throws, and the catch below reports it.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -196,7 +196,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fonts");
 
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -211,7 +211,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
 
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace PelnoVex.Manager.Views.Admin
             try
             {
                 // The shell opens the address in the default browser.
-                Process.Start("https://www.youtube.com/channel/EXAMPLE_CHANNEL_ID");
+                Process.Start(new ProcessStartInfo("https://www.youtube.com/channel/EXAMPLE_CHANNEL_ID") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -207,7 +207,7 @@ namespace PelnoVex.Manager.Views.Admin
                 
                 var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Licensing");
 
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
