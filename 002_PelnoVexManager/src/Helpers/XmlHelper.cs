@@ -15,9 +15,10 @@ namespace PelnoVex.Manager.Helpers
     public static class XmlHelper
     {
         /// <summary>
-        /// Image paths are always resolved as project paths for every field built here.
+        /// Image paths are always resolved under the channel's server folder for every field
+        /// built here.
         /// </summary>
-        private const PathType pathType = PathType.Project;
+        private const PathType pathType = PathType.ServerAbsolute;
 
         public static string GetTemplateData(ChannelConfig channel, List<DynamicFieldViewModel> dynamicFields)
         {

@@ -11,7 +11,7 @@ namespace PelnoVex.Manager.Helpers
 {
     public static class XmlLeagueHelper
     {
-        private const PathType pathType = PathType.Project;
+        private const PathType pathType = PathType.ServerAbsolute;
 
         /// <summary>
         /// Overload taking view-model fields; the one below takes league option mappings and

@@ -35,14 +35,14 @@ namespace PelnoVex.Manager.Services
             var pageNumber = playlistItem.PlaylistFields.SingleOrDefault(t => t.FieldName == "PageNumber");
 
             var leagueOption = leagueRepository.GetLeagueOption(seasonId, (int)exportType);
-            var cellMappings = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueOptionMappingType.Cell);
-            var rowMappings = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueOptionMappingType.Row).Select(t => new LeagueMappingDto()
+            var cellMappings = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header);
+            var rowMappings = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Row).Select(t => new LeagueMappingDto()
             {
                 FieldName = t.FieldName,
                 ColumnName = t.ColumnName,
                 IsImage = t.IsImage
             }).ToList();
-            var groupMappingsDbQuery = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueOptionMappingType.Group);
+            var groupMappingsDbQuery = leagueRepository.GetMappings(leagueOption.ID, (int)LeagueMappingType.GroupHeader);
             // Group mappings may be null, and null is passed on to the document builder unchanged,
             // unlike row mappings, which are projected without a null check.
             var groupMappings = groupMappingsDbQuery != null ? groupMappingsDbQuery.Select(t => new LeagueMappingDto()
@@ -82,7 +82,7 @@ namespace PelnoVex.Manager.Services
                 casparService.PlayTemplate(playlistItem.ChannelConfig, playlistItem.Layer, playlistItem.Template, templateData);
             }
 
-            if (exportType == LeagueExportType.Result)
+            if (exportType == LeagueExportType.Results)
             {
                 var matches = leagueRepository.GetMatches(seasonId, roundNumber);
 
@@ -94,7 +94,7 @@ namespace PelnoVex.Manager.Services
                 casparService.PlayTemplate(playlistItem.ChannelConfig, playlistItem.Layer, playlistItem.Template, templateData);
             }
 
-            if (exportType == LeagueExportType.Standing)
+            if (exportType == LeagueExportType.Standings)
             {
                 var standings = leagueRepository.GetStandings(seasonId, roundNumber);
 

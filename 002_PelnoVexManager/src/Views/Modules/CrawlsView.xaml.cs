@@ -38,8 +38,8 @@ namespace PelnoVex.Manager.Views.Modules
         private List<Template> templates;
         private Template selectedTemplate;
         private string selectedFieldName;
-        private List<Playlist> playlists;
-        private Playlist selectedPlaylist;
+        private List<Shared.Entities.Playlist> playlists;
+        private Shared.Entities.Playlist selectedPlaylist;
         private List<DynamicFieldMappingViewModel> dynamicFieldsMappings;
 
         #endregion
@@ -347,7 +347,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             try
             {
-                this.selectedPlaylist = this.cmbPlaylists.SelectedItem as Playlist;
+                this.selectedPlaylist = this.cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             }
             catch (Exception ex)
             {

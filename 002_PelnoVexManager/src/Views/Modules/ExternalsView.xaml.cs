@@ -33,8 +33,8 @@ namespace PelnoVex.Manager.Views.Modules
         private ChannelConfig selectedChannel;
         private List<TemplateExternal> templates;
         private TemplateExternal selectedTemplate;
-        private List<Playlist> playlists;
-        private Playlist selectedPlaylist;
+        private List<Shared.Entities.Playlist> playlists;
+        private Shared.Entities.Playlist selectedPlaylist;
         private List<DynamicFieldViewModel> dynamicFields;
         private List<DynamicFieldMappingViewModel> dynamicFieldsMappings;
 
@@ -293,7 +293,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             try
             {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             }
             catch (Exception ex)
             {

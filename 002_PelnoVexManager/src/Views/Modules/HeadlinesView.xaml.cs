@@ -40,8 +40,8 @@ namespace PelnoVex.Manager.Views.Modules
         ChannelConfig selectedChannel;
         List<Template> templates;
         Template selectedTemplate;
-        List<Playlist> playlists;
-        Playlist selectedPlaylist;
+        List<Shared.Entities.Playlist> playlists;
+        Shared.Entities.Playlist selectedPlaylist;
         List<DynamicFieldViewModel> dynamicFields;
         List<DynamicFieldMappingViewModel> dynamicFieldsMappings;
 
@@ -265,7 +265,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             try
             {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             }
             catch (Exception ex)
             {
@@ -313,7 +313,7 @@ namespace PelnoVex.Manager.Views.Modules
             }
 
             // Only HTML templates are offered on this screen.
-            templates = editorRepository.GetTemplates(true, (int)TemplateTypeEnum.Html);
+            templates = editorRepository.GetTemplates(true, (int)Shared.Enums.ModuleType.Titles);
             if (templates?.Count > 0)
             {
                 cmbTemplates.ItemsSource = templates;
@@ -356,7 +356,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             // Only text and image items are offered for mapping, matching the fields shown in
             // ReloadDynamicFields.
-            var templateFieldsTypes = new List<int> { (int)TemplateItemTypeEnum.Text, (int)TemplateItemTypeEnum.Image };
+            var templateFieldsTypes = new List<int> { (int)Shared.Enums.FieldType.Single, (int)Shared.Enums.FieldType.Image };
             dynamicFieldsMappings = mappingService.ReloadMappings(selectedTemplate, ucDataSource.SelectedDataSource, ucDataSource.DataSourceData, templateFieldsTypes);
             ucMapping.icMappings.ItemsSource = dynamicFieldsMappings;
         }

@@ -49,8 +49,8 @@ namespace PelnoVex.Manager.Views.Modules {
         private string selectedField;
         private LeagueExportType exportType = LeagueExportType.Standings;
         private LeagueOption leagueOption;
-        private List<Playlist> playlists;
-        private Playlist selectedPlaylist;
+        private List<Shared.Entities.Playlist> playlists;
+        private Shared.Entities.Playlist selectedPlaylist;
         private Season selectedSeason;
         private List<Match> matches;
         private List<DynamicFieldViewModel> dynamicFields;
@@ -351,7 +351,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void cmbPlaylists_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -595,7 +595,7 @@ namespace PelnoVex.Manager.Views.Modules {
             // value is kept only if it is non-empty. dynamicFields stays at its last value when
             // the template has no such fields.
             List<TemplateItem> templateItems = editorRepository.GetTemplateItems(selectedTemplate.ID).Where(t => !string.IsNullOrEmpty(t.FieldName) && !t.IsCollection).OrderBy(t => t.FieldName).ToList();
-            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Document) : null;
+            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header) : null;
 
             if (templateItems?.Count > 0) {
                 dynamicFields = new List<DynamicFieldViewModel>();
@@ -641,7 +641,7 @@ namespace PelnoVex.Manager.Views.Modules {
             if (selectedGroupTemplate == null) return;
 
             List<TemplateItem> templateItems = editorRepository.GetTemplateItems(selectedGroupTemplate.ID).Where(t => !string.IsNullOrEmpty(t.FieldName) && !t.IsCollection).OrderBy(t => t.FieldName).ToList();
-            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Group) : null;
+            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.GroupHeader) : null;
 
             if (templateItems?.Count > 0) {
                 List<LeagueMappingViewModel> items = new List<LeagueMappingViewModel>();
@@ -692,7 +692,7 @@ namespace PelnoVex.Manager.Views.Modules {
         /// </summary>
         private void SaveMappings() {
             List<LeagueOptionMapping> mappings = new List<LeagueOptionMapping>();
-            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Document);
+            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
             // Assumes the document mappings list has been loaded, that is, the template has at
@@ -706,7 +706,7 @@ namespace PelnoVex.Manager.Views.Modules {
                     item = new LeagueOptionMapping {
                         ObjectState = ObjectState.Added,
                         LeagueOptionId = leagueOption.ID,
-                        MappingTypeId = (int)LeagueMappingType.Document,
+                        MappingTypeId = (int)LeagueMappingType.Header,
                         FieldName = fieldMapping.Name,
                         FieldTypeId = fieldMapping.FieldTypeId
                     };
@@ -745,7 +745,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void SaveGroupMappings() {
             List<LeagueOptionMapping> mappings = new List<LeagueOptionMapping>();
-            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Group);
+            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.GroupHeader);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
             // Group mappings may be empty when grouping is off. The fallback lets the save run
@@ -758,7 +758,7 @@ namespace PelnoVex.Manager.Views.Modules {
                     item = new LeagueOptionMapping {
                         ObjectState = ObjectState.Added,
                         LeagueOptionId = leagueOption.ID,
-                        MappingTypeId = (int)LeagueMappingType.Group,
+                        MappingTypeId = (int)LeagueMappingType.GroupHeader,
                         FieldName = fieldMapping.FieldName,
                         FieldTypeId = fieldMapping.FieldTypeId
                     };

@@ -30,8 +30,8 @@ namespace PelnoVex.Manager.Views.Modules
         readonly MappingService mappingService = new MappingService();
         readonly LicensingService licensingService = new LicensingService();
         readonly BackgroundWorker backgroundWorker = new BackgroundWorker();
-        List<Playlist> playlists;
-        Playlist selectedPlaylist;
+        List<Shared.Entities.Playlist> playlists;
+        Shared.Entities.Playlist selectedPlaylist;
         List<DynamicFieldMappingViewModel> dynamicFieldsMappings;
 
         public RollsView()
@@ -297,7 +297,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             try
             {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             }
             catch (Exception ex)
             {

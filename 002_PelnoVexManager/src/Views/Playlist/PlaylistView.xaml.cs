@@ -16,7 +16,6 @@ using PelnoVex.Shared.Entities;
 using PelnoVex.Shared.Enums;
 using PelnoVex.Shared.Helpers;
 using PelnoVex.Shared.Html5;
-using PelnoVex.Shared.Messages;
 using PelnoVex.Shared.Repository;
 using PelnoVex.Shared.Services;
 using LogHelper = PelnoVex.Shared.Helpers.LogHelper;
@@ -389,7 +388,7 @@ namespace PelnoVex.Manager.Views.Playlist
         #region helper methods
         private void PlayTemplate(PlaylistItemViewModel playlist)
         {
-            UpdateProbel(playlist, PhaseType.ACTIVE);
+            UpdateProbel(playlist, PhaseType.Play);
 
             if (playlist.HasDataSource)
             {
@@ -418,7 +417,7 @@ namespace PelnoVex.Manager.Views.Playlist
         private void StopTemplate(PlaylistItemViewModel playlist)
         {
             casparService.StopTemplate(playlist.ChannelConfig, playlist.Layer);
-            UpdateProbel(playlist, PhaseType.DEACTIVATE);
+            UpdateProbel(playlist, PhaseType.Stop);
         }
 
         private void UpdateTemplate(PlaylistItem playlist)
