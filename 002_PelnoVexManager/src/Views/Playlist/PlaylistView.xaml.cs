@@ -42,6 +42,7 @@ namespace PelnoVex.Manager.Views.Playlist
         private readonly BackgroundWorker backgroundWorker = new BackgroundWorker();
         private int? backgroundItemsCount;
         private List<int> itemsToStopFromBackground;
+        private List<PlaylistItemViewModel> backgroundItems;
 
         private ObservableCollection<PlaylistItemViewModel> playlistItemViewModels = new ObservableCollection<PlaylistItemViewModel>();
 
@@ -86,8 +87,9 @@ namespace PelnoVex.Manager.Views.Playlist
 
                     // The background loop is only needed for items that refresh from a data source
                     // or stop after a duration. Items without either keep running until they are
-                    // stopped by hand.
-                    if (playlists.Any(t => t.HasDataSourceInterval) || playlists.Any(t => t.Template.Duration.HasValue))
+                    // stopped by hand. An item has a stop time once started with a duration, of
+                    // its template or external template.
+                    if (playlists.Any(t => t.HasDataSourceInterval) || playlists.Any(t => t.StopTime.HasValue))
                         StartBackgroundWorker();
                 }
             }
@@ -488,7 +490,7 @@ namespace PelnoVex.Manager.Views.Playlist
 
             foreach (var item in items)
             {
-                if (!CasparStatusService.CheckChannel(item.ChannelConfig))
+                if (!CasparStatusService.CheckChannel(item.ChannelConfig) && !notAvailableChannels.Contains(item.ChannelConfig))
                     notAvailableChannels.Add(item.ChannelConfig);
             }
 
@@ -542,7 +544,7 @@ namespace PelnoVex.Manager.Views.Playlist
               
                 if (playlist?.Count > 0)
                 {
-                    var items = playlist.Select(t => new PlaylistItemViewModel(t)).ToList();
+                    var items = backgroundItems = playlist.Select(t => new PlaylistItemViewModel(t)).ToList();
 
                     // Items are processed concurrently. Only the shared stop list is locked. Each
                     // item works on its own view model built from the repository, not on the bound
@@ -602,8 +604,8 @@ namespace PelnoVex.Manager.Views.Playlist
 
         /// <summary>
         /// Runs on the UI thread, which makes it the place where grid view models are marked as
-        /// stopped. IDs that are not in the currently shown playlist are ignored; their templates
-        /// were already stopped on the server.
+        /// stopped. Items that are not in the currently shown playlist are marked stopped through
+        /// the worker's own view models, so that no later pass sends their stop again.
         /// </summary>
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -613,9 +615,8 @@ namespace PelnoVex.Manager.Views.Playlist
                 {
                     foreach (var item in itemsToStopFromBackground)
                     {
-                        var playlist = playlistItemViewModels.SingleOrDefault(t => t.ID == item);
-                        if (playlist != null)
-                            StopItem(playlist);
+                        var playlist = playlistItemViewModels.SingleOrDefault(t => t.ID == item) ?? backgroundItems.Single(t => t.ID == item);
+                        StopItem(playlist);
                     }
                 }
 
