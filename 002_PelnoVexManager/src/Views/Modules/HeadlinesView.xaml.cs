@@ -336,8 +336,10 @@ namespace PelnoVex.Manager.Views.Modules
         /// </summary>
         private void ReloadDynamicFields()
         {
-            // The list is cleared first so a template with no qualifying fields shows no inputs.
+            // The list is cleared first so a template with no qualifying fields shows no inputs,
+            // and plays or adds none of the previous template's fields.
             icFields.ItemsSource = null;
+            dynamicFields = new List<DynamicFieldViewModel>();
             if (selectedTemplate != null)
             {
                 var allFields = editorRepository.GetTemplateItems(selectedTemplate.ID);

@@ -260,7 +260,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void AddMatch_Click(object sender, RoutedEventArgs e) {
             try {
-                MatchWindow window = new MatchWindow();
+                MatchWindow window = new MatchWindow(selectedSeason.ID);
                 if (window.ShowDialog() == true)
                     ReloadMatches();
             } catch (Exception ex) {
@@ -411,7 +411,8 @@ namespace PelnoVex.Manager.Views.Modules {
 
         /// <summary>
         /// Jumps to the highest round of the new season, then reloads matches and the saved options
-        /// for it. Setting numRound also raises Round_ValueChanged, so matches may load twice.
+        /// and mappings for it. Setting numRound also raises Round_ValueChanged, so matches may
+        /// load twice.
         /// </summary>
         private void cmbSeasons_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
@@ -422,6 +423,9 @@ namespace PelnoVex.Manager.Views.Modules {
                     numRound.Value = repository.GetMaxRoundNumber(selectedSeason.ID);
                     ReloadMatches();
                     ReloadSettings();
+                    ReloadMappings();
+                    ReloadRowMappings();
+                    ReloadGroupMappings();
                 }
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
@@ -448,6 +452,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -460,6 +465,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -472,6 +478,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -526,7 +533,8 @@ namespace PelnoVex.Manager.Views.Modules {
 
         /// <summary>
         /// Restores the saved choices for the season and export type. A template ID that is no
-        /// longer found falls back to the first template.
+        /// longer found falls back to the first template; an alternate row template that was
+        /// never chosen stays unset.
         /// </summary>
         private void ReloadSettings() {
             if (selectedSeason == null) return;
@@ -541,7 +549,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 // stored field that is no longer in the list leaves nothing selected.
                 cmbFields.SelectedItem = leagueOption.RowsContainerField;
                 cmbTemplatesRow.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.RowTemplateId) ?? templates[0];
-                cmbTemplatesRowAlter.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.AlterRowTemplateId) ?? templates[0];
+                cmbTemplatesRowAlter.SelectedItem = leagueOption.AlterRowTemplateId != null ? templates.SingleOrDefault(t => t.ID == leagueOption.AlterRowTemplateId) ?? templates[0] : null;
                 if (!string.IsNullOrEmpty(leagueOption.GroupTemplateId)) {
                     chkGroupByDay.IsChecked = true;
                     cmbTemplatesGroup.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.GroupTemplateId) ?? templates[0];

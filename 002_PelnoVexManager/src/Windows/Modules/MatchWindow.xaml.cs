@@ -17,13 +17,13 @@ namespace PelnoVex.Manager.Windows.Modules
 		private readonly LeagueRepository repository = new LeagueRepository();
 
 		/// <summary>
-		/// Add
+		/// Add, into the given season
 		/// </summary>
-		public MatchWindow()
+		public MatchWindow(int seasonId)
 		{
 			InitializeComponent();
 			Title = "Add new metch";
-			Match = new Match { ObjectState = ObjectState.Added };
+			Match = new Match { ObjectState = ObjectState.Added, SeasonId = seasonId };
 			SetDetails();
 		}
 
