@@ -9,8 +9,8 @@ namespace PelnoVex.Manager.ViewModels
     public class LeagueMappingViewModel
     {
         /// <summary>
-        /// The export type and the group flag name the data the column comes from; the column
-        /// itself is typed by the operator.
+        /// The export type and the group flag are not kept: the operator types the data id, one
+        /// of those that export sends for a row or a group header.
         /// </summary>
         public LeagueMappingViewModel(string fieldName, int? fieldTypeId, LeagueExportType exportType, bool isGroup)
         {
