@@ -40,8 +40,8 @@ namespace PelnoVex.Manager.Views.Modules
         ChannelConfig selectedChannel;
         List<Template> templates;
         Template selectedTemplate;
-        List<Playlist> playlists;
-        Playlist selectedPlaylist;
+        List<Shared.Entities.Playlist> playlists;
+        Shared.Entities.Playlist selectedPlaylist;
         List<DynamicFieldViewModel> dynamicFields;
         List<DynamicFieldMappingViewModel> dynamicFieldsMappings;
 
@@ -265,7 +265,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             try
             {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             }
             catch (Exception ex)
             {
@@ -313,7 +313,7 @@ namespace PelnoVex.Manager.Views.Modules
             }
 
             // Only HTML templates are offered on this screen.
-            templates = editorRepository.GetTemplates(true, (int)TemplateTypeEnum.Html);
+            templates = editorRepository.GetTemplates(true, (int)Shared.Enums.ModuleType.Titles);
             if (templates?.Count > 0)
             {
                 cmbTemplates.ItemsSource = templates;
@@ -336,8 +336,10 @@ namespace PelnoVex.Manager.Views.Modules
         /// </summary>
         private void ReloadDynamicFields()
         {
-            // The list is cleared first so a template with no qualifying fields shows no inputs.
+            // The list is cleared first so a template with no qualifying fields shows no inputs,
+            // and plays or adds none of the previous template's fields.
             icFields.ItemsSource = null;
+            dynamicFields = new List<DynamicFieldViewModel>();
             if (selectedTemplate != null)
             {
                 var allFields = editorRepository.GetTemplateItems(selectedTemplate.ID);
@@ -356,7 +358,7 @@ namespace PelnoVex.Manager.Views.Modules
         {
             // Only text and image items are offered for mapping, matching the fields shown in
             // ReloadDynamicFields.
-            var templateFieldsTypes = new List<int> { (int)TemplateItemTypeEnum.Text, (int)TemplateItemTypeEnum.Image };
+            var templateFieldsTypes = new List<int> { (int)Shared.Enums.FieldType.Single, (int)Shared.Enums.FieldType.Image };
             dynamicFieldsMappings = mappingService.ReloadMappings(selectedTemplate, ucDataSource.SelectedDataSource, ucDataSource.DataSourceData, templateFieldsTypes);
             ucMapping.icMappings.ItemsSource = dynamicFieldsMappings;
         }

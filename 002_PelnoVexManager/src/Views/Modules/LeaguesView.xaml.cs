@@ -49,8 +49,8 @@ namespace PelnoVex.Manager.Views.Modules {
         private string selectedField;
         private LeagueExportType exportType = LeagueExportType.Standings;
         private LeagueOption leagueOption;
-        private List<Playlist> playlists;
-        private Playlist selectedPlaylist;
+        private List<Shared.Entities.Playlist> playlists;
+        private Shared.Entities.Playlist selectedPlaylist;
         private Season selectedSeason;
         private List<Match> matches;
         private List<DynamicFieldViewModel> dynamicFields;
@@ -260,7 +260,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void AddMatch_Click(object sender, RoutedEventArgs e) {
             try {
-                MatchWindow window = new MatchWindow();
+                MatchWindow window = new MatchWindow(selectedSeason.ID);
                 if (window.ShowDialog() == true)
                     ReloadMatches();
             } catch (Exception ex) {
@@ -351,7 +351,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void cmbPlaylists_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
-                selectedPlaylist = cmbPlaylists.SelectedItem as Playlist;
+                selectedPlaylist = cmbPlaylists.SelectedItem as Shared.Entities.Playlist;
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -411,7 +411,8 @@ namespace PelnoVex.Manager.Views.Modules {
 
         /// <summary>
         /// Jumps to the highest round of the new season, then reloads matches and the saved options
-        /// for it. Setting numRound also raises Round_ValueChanged, so matches may load twice.
+        /// and mappings for it. Setting numRound also raises Round_ValueChanged, so matches may
+        /// load twice.
         /// </summary>
         private void cmbSeasons_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
@@ -422,6 +423,9 @@ namespace PelnoVex.Manager.Views.Modules {
                     numRound.Value = repository.GetMaxRoundNumber(selectedSeason.ID);
                     ReloadMatches();
                     ReloadSettings();
+                    ReloadMappings();
+                    ReloadRowMappings();
+                    ReloadGroupMappings();
                 }
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
@@ -448,6 +452,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -460,6 +465,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -472,6 +478,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 ReloadSettings();
                 ReloadMappings();
                 ReloadRowMappings();
+                ReloadGroupMappings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -526,7 +533,8 @@ namespace PelnoVex.Manager.Views.Modules {
 
         /// <summary>
         /// Restores the saved choices for the season and export type. A template ID that is no
-        /// longer found falls back to the first template.
+        /// longer found falls back to the first template; an alternate row template that was
+        /// never chosen stays unset.
         /// </summary>
         private void ReloadSettings() {
             if (selectedSeason == null) return;
@@ -541,7 +549,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 // stored field that is no longer in the list leaves nothing selected.
                 cmbFields.SelectedItem = leagueOption.RowsContainerField;
                 cmbTemplatesRow.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.RowTemplateId) ?? templates[0];
-                cmbTemplatesRowAlter.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.AlterRowTemplateId) ?? templates[0];
+                cmbTemplatesRowAlter.SelectedItem = leagueOption.AlterRowTemplateId != null ? templates.SingleOrDefault(t => t.ID == leagueOption.AlterRowTemplateId) ?? templates[0] : null;
                 if (!string.IsNullOrEmpty(leagueOption.GroupTemplateId)) {
                     chkGroupByDay.IsChecked = true;
                     cmbTemplatesGroup.SelectedItem = templates.SingleOrDefault(t => t.ID == leagueOption.GroupTemplateId) ?? templates[0];
@@ -595,7 +603,7 @@ namespace PelnoVex.Manager.Views.Modules {
             // value is kept only if it is non-empty. dynamicFields stays at its last value when
             // the template has no such fields.
             List<TemplateItem> templateItems = editorRepository.GetTemplateItems(selectedTemplate.ID).Where(t => !string.IsNullOrEmpty(t.FieldName) && !t.IsCollection).OrderBy(t => t.FieldName).ToList();
-            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Document) : null;
+            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header) : null;
 
             if (templateItems?.Count > 0) {
                 dynamicFields = new List<DynamicFieldViewModel>();
@@ -641,7 +649,7 @@ namespace PelnoVex.Manager.Views.Modules {
             if (selectedGroupTemplate == null) return;
 
             List<TemplateItem> templateItems = editorRepository.GetTemplateItems(selectedGroupTemplate.ID).Where(t => !string.IsNullOrEmpty(t.FieldName) && !t.IsCollection).OrderBy(t => t.FieldName).ToList();
-            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Group) : null;
+            List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.GroupHeader) : null;
 
             if (templateItems?.Count > 0) {
                 List<LeagueMappingViewModel> items = new List<LeagueMappingViewModel>();
@@ -692,7 +700,7 @@ namespace PelnoVex.Manager.Views.Modules {
         /// </summary>
         private void SaveMappings() {
             List<LeagueOptionMapping> mappings = new List<LeagueOptionMapping>();
-            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Document);
+            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
             // Assumes the document mappings list has been loaded, that is, the template has at
@@ -706,7 +714,7 @@ namespace PelnoVex.Manager.Views.Modules {
                     item = new LeagueOptionMapping {
                         ObjectState = ObjectState.Added,
                         LeagueOptionId = leagueOption.ID,
-                        MappingTypeId = (int)LeagueMappingType.Document,
+                        MappingTypeId = (int)LeagueMappingType.Header,
                         FieldName = fieldMapping.Name,
                         FieldTypeId = fieldMapping.FieldTypeId
                     };
@@ -745,7 +753,7 @@ namespace PelnoVex.Manager.Views.Modules {
 
         private void SaveGroupMappings() {
             List<LeagueOptionMapping> mappings = new List<LeagueOptionMapping>();
-            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Group);
+            List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.GroupHeader);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
             // Group mappings may be empty when grouping is off. The fallback lets the save run
@@ -758,7 +766,7 @@ namespace PelnoVex.Manager.Views.Modules {
                     item = new LeagueOptionMapping {
                         ObjectState = ObjectState.Added,
                         LeagueOptionId = leagueOption.ID,
-                        MappingTypeId = (int)LeagueMappingType.Group,
+                        MappingTypeId = (int)LeagueMappingType.GroupHeader,
                         FieldName = fieldMapping.FieldName,
                         FieldTypeId = fieldMapping.FieldTypeId
                     };
