@@ -21,7 +21,7 @@ namespace PelnoVex.Manager.Windows.Editor
 			_templateItem = templateItem;
 			_unitTypeId = unitTypeId;
 			// Any unit type other than Pixel, including null, is written and shown as em.
-			_unitString = _unitTypeId == (int)UnitTypeEnum.Pixel ? "px" : "em";
+			_unitString = _unitTypeId == (int)PelnoVex.Shared.Enums.UnitType.Pixel ? "px" : "em";
 
 			SetBorder();
 			SetTransform();

@@ -34,7 +34,7 @@ namespace PelnoVex.Manager.Windows.Editor
             _unitTypeId = unitTypeId;
 
             // Get the unit string
-            _unitString = _unitTypeId == (int)E_UnitType.Pixels ? "px" : "em";
+            _unitString = _unitTypeId == (int)PelnoVex.Shared.Enums.UnitType.Pixel ? "px" : "em";
 
             // Load this templateItems stuff
             PresetHelper.GetTextPreset(templateItem, "Position", chkAbsolutePosition, null);
@@ -46,7 +46,7 @@ namespace PelnoVex.Manager.Windows.Editor
             PresetHelper.GetNumericPreset(templateItem, "Height", chkHeight, numHeight);
             txtLeftUnit.Text = txtTopUnit.Text = txtRightUnit.Text = txtBottomUnit.Text = txtWidthUnit.Text = txtHeightUnit.Text = _unitString;
             // Spinner steps are 1 for pixels and 0.1 for em, so one click moves 1px or 0.1em.
-            numLeft.Interval = numTop.Interval = numRight.Interval = numBottom.Interval = numWidth.Interval = numHeight.Interval = _unitTypeId == (int)E_UnitType.Pixels ? 1 : .1;
+            numLeft.Interval = numTop.Interval = numRight.Interval = numBottom.Interval = numWidth.Interval = numHeight.Interval = _unitTypeId == (int)PelnoVex.Shared.Enums.UnitType.Pixel ? 1 : .1;
         }
 
         #region UI Events
