@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using Microsoft.Toolkit.Wpf.UI.Controls;
 using System;
 using System.IO;
 using System.Windows;
