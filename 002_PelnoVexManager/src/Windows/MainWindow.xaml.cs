@@ -282,9 +282,12 @@ namespace PelnoVex.Manager.Windows
             }
         }
 
+        /// <summary>
+        /// The router service raises this from its worker too, so the label is set on the UI thread.
+        /// </summary>
         private void ProbelService_StatusChanged(object sender, EventArgs e)
         {
-            txtProbelStatus.Content = ProbelService.Status;
+            Dispatcher.Invoke(() => txtProbelStatus.Content = ProbelService.Status);
         }
 
         #endregion
