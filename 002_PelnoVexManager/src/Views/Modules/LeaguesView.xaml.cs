@@ -696,7 +696,7 @@ namespace PelnoVex.Manager.Views.Modules {
         /// <summary>
         /// Replaces the stored document mappings in one pass. Existing rows start as Deleted, and
         /// each field still on screen turns its row into Modified or adds a new row. The Deleted
-        /// rows that are left are not put in the list passed to SaveMappings.
+        /// rows that are left are saved too, so a field no longer on screen loses its mapping.
         /// </summary>
         private void SaveMappings() {
             List<LeagueOptionMapping> mappings = new List<LeagueOptionMapping>();
@@ -723,7 +723,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 mappings.Add(item);
             }
 
-            repository.SaveMappings(mappings);
+            repository.SaveMappings(mappings.Concat(fieldMappings.Where(t => t.IsDeleted)).ToList());
         }
 
         private void SaveRowMappings() {
@@ -748,7 +748,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 mappings.Add(item);
             }
 
-            repository.SaveMappings(mappings);
+            repository.SaveMappings(mappings.Concat(fieldMappings.Where(t => t.IsDeleted)).ToList());
         }
 
         private void SaveGroupMappings() {
@@ -775,7 +775,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 mappings.Add(item);
             }
 
-            repository.SaveMappings(mappings);
+            repository.SaveMappings(mappings.Concat(fieldMappings.Where(t => t.IsDeleted)).ToList());
         }
 
         public void GetRights() {
