@@ -171,13 +171,13 @@ namespace PelnoVex.Manager.Views.Modules
         }
 
         /// <summary>
-        /// The Leagues button uses the same rule as the router panel: it is hidden in the free
-        /// version or without the "Protocol_SW-P-08" right.
+        /// The Leagues button follows the leagues module's right, as the league admin pages do: it
+        /// is hidden in the free version or without the "Module_Leagues" right.
         /// </summary>
         public void GetRights()
         {
             var isFreeVersion = licensingService.IsFreeVersion();
-            btnLeagues.Visibility = !isFreeVersion && licensingService.CheckRight("Protocol_SW-P-08") ? Visibility.Visible : Visibility.Collapsed;
+            btnLeagues.Visibility = !isFreeVersion && licensingService.CheckRight("Module_Leagues") ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
