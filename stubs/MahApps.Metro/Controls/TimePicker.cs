@@ -22,15 +22,18 @@ namespace MahApps.Metro.Controls
             set => SetValue(SelectedTimeProperty, value);
         }
 
+        /// <summary>
+        /// TextChanged is raised after SelectedTime follows the text, so its handlers read the new time.
+        /// </summary>
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
-            base.OnTextChanged(e);
             typing = true;
             if (string.IsNullOrWhiteSpace(Text))
                 SelectedTime = null;
             else if (TryParseTime(Text, out TimeSpan time))
                 SelectedTime = time;
             typing = false;
+            base.OnTextChanged(e);
         }
 
         protected override void OnLostFocus(RoutedEventArgs e)
