@@ -71,10 +71,20 @@ namespace PelnoVex.Manager.Services
             return channel != null && channels.Any(t => t.ID == channel.ID && t.IsConnected);
         }
 
+        /// <summary>
+        /// Runs for good once started and only idles while stopped, so a Start right after a Stop
+        /// never finds a worker that is still busy but no longer polls.
+        /// </summary>
         private static void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            while (IsRunning)
+            while (true)
             {
+                if (!IsRunning)
+                {
+                    Thread.Sleep(PollInterval);
+                    continue;
+                }
+
                 var changed = false;
 
                 foreach (var channel in channels)
