@@ -44,6 +44,8 @@ namespace PelnoVex.Manager.Views.Admin
                 if (view.ShowDialog() == true)
                 {
                     ReloadData();
+                    // Start reads the active channels again, so the new channel is polled too.
+                    CasparStatusService.Start();
                 }
             }
             catch (Exception ex)
