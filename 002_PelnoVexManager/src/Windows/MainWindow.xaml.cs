@@ -32,14 +32,15 @@ namespace PelnoVex.Manager.Windows
         private readonly LicensingService licensingService = new LicensingService();
 
         /// <summary>
-        /// Startup order matters: the licence hardware check runs before anything reads rights, and
-        /// the status services start before the first screen is shown.
+        /// Startup order matters: the working folders (Logs among them) exist before anything logs,
+        /// the licence hardware check runs before anything reads rights, and the status services
+        /// start before the first screen is shown.
         /// </summary>
         public MainWindow()
         {
             InitializeComponent();
-            CheckLicenseHardware();
             CreateDirectories();
+            CheckLicenseHardware();
             txtVersionInfo.Content = VersionHelper.Version;
             txtVersionDate.Content = VersionHelper.GetVersionDate();
             SetupCasparStatus();
