@@ -36,7 +36,7 @@ namespace PelnoVex.Tests
             return season;
         }
 
-        private Match NewMatch(Season season, int round, Club home, Club away, int homeScore, int awayScore, int statusId = 3)
+        private Match NewMatch(Season season, int round, Club home, Club away, int? homeScore, int? awayScore, int statusId = 3)
         {
             var match = new Match { ObjectState = ObjectState.Added, SeasonId = season.ID, RoundNumber = round, HomeClubId = home.ID, AwayClubId = away.ID, StatusId = statusId, HomeScore = homeScore, AwayScore = awayScore, Start = new DateTime(2023, 8, round, 18, 30, 0) };
             repository.SaveMatch(match);
@@ -103,7 +103,7 @@ namespace PelnoVex.Tests
         }
 
         [Fact]
-        public void Standings_count_finished_matches_up_to_the_round()
+        public void Standings_count_finished_matches_with_a_score_up_to_the_round()
         {
             var country = NewCountry();
             var a = NewClub(country, "A");
@@ -112,6 +112,8 @@ namespace PelnoVex.Tests
             var season = NewSeason();
             NewMatch(season, 1, a, b, 3, 1);
             NewMatch(season, 2, c, a, 1, 1);
+            // Saved as Finished with both score boxes empty: D's only match, counted for nobody.
+            NewMatch(season, 2, NewClub(country, "D"), a, null, null);
             NewMatch(season, 2, b, c, 0, 0, 1);
             NewMatch(season, 3, b, a, 5, 0);
 
