@@ -67,6 +67,7 @@ namespace PelnoVex.Manager.Views.Modules {
             try {
                 UiHelper.SetBusyState();
                 ReloadData();
+                ReloadSettings();
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
@@ -502,7 +503,7 @@ namespace PelnoVex.Manager.Views.Modules {
         /// <summary>
         /// Selects the first item in each list. Setting a season here fires its selection handler,
         /// which loads the matches and settings. Templates are bound last, so that first settings
-        /// load returns early, and the constructor calls ReloadSettings again afterwards.
+        /// load returns early, and the constructor and Refresh call ReloadSettings again afterwards.
         /// </summary>
         private void ReloadData() {
             channels = systemRepository.GetChannels(true);
@@ -600,13 +601,13 @@ namespace PelnoVex.Manager.Views.Modules {
             if (selectedTemplate == null) return;
 
             // Plain, non-collection fields sorted by name become the document mappings. A stored
-            // value is kept only if it is non-empty. dynamicFields stays at its last value when
-            // the template has no such fields.
+            // value is kept only if it is non-empty. dynamicFields is empty when the template has
+            // no such fields.
             List<TemplateItem> templateItems = editorRepository.GetTemplateItems(selectedTemplate.ID).Where(t => !string.IsNullOrEmpty(t.FieldName) && !t.IsCollection).OrderBy(t => t.FieldName).ToList();
             List<LeagueOptionMapping> fieldMappings = leagueOption != null ? repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header) : null;
 
+            dynamicFields = new List<DynamicFieldViewModel>();
             if (templateItems?.Count > 0) {
-                dynamicFields = new List<DynamicFieldViewModel>();
                 foreach (TemplateItem field in templateItems) {
                     DynamicFieldViewModel item = new DynamicFieldViewModel(field.FieldName, field.FieldTypeId);
                     string fieldValue = fieldMappings?.SingleOrDefault(t => t.FieldName == field.FieldName)?.ColumnName;
