@@ -26,13 +26,14 @@ namespace PelnoVex.Tests
         };
 
         [Fact]
-        public void Dynamic_fields_give_one_component_each_and_images_a_path_on_the_server()
+        public void Dynamic_fields_give_one_component_each_and_images_with_a_value_a_path_on_the_server()
         {
             var title = new DynamicFieldViewModel("title", 1) { FieldValue = "Goal" };
             var logo = new DynamicFieldViewModel("logo", 3) { FieldValue = "club.png" };
+            var emptyImage = new DynamicFieldViewModel("photo", 3);
 
-            Assert.Equal("<templateData>" + Data("title", "Goal") + Data("logo", "/srv/caspar/Images/club.png") + "</templateData>",
-                XmlHelper.GetTemplateData(channel, new List<DynamicFieldViewModel> { title, logo }));
+            Assert.Equal("<templateData>" + Data("title", "Goal") + Data("logo", "/srv/caspar/Images/club.png") + Data("photo", "") + "</templateData>",
+                XmlHelper.GetTemplateData(channel, new List<DynamicFieldViewModel> { title, logo, emptyImage }));
         }
 
         [Fact]
@@ -42,10 +43,11 @@ namespace PelnoVex.Tests
             {
                 new PlaylistField { FieldName = "lines", FieldValue = "A", FieldTypeId = 2 },
                 new PlaylistField { FieldName = "lines", FieldValue = "B", FieldTypeId = 2 },
-                new PlaylistField { FieldName = "refreshInterval", FieldValue = "60", IsHidden = true }
+                new PlaylistField { FieldName = "refreshInterval", FieldValue = "60", IsHidden = true },
+                new PlaylistField { FieldName = "photo", FieldTypeId = 3 }
             };
 
-            Assert.Equal("<templateData>" + Data("lines", "A;B") + Data("refreshInterval", "60") + "</templateData>", XmlHelper.GetTemplateData(channel, fields));
+            Assert.Equal("<templateData>" + Data("lines", "A;B") + Data("refreshInterval", "60") + Data("photo", "") + "</templateData>", XmlHelper.GetTemplateData(channel, fields));
         }
 
         [Fact]

@@ -28,10 +28,11 @@ namespace PelnoVex.Manager.Helpers
             foreach (DynamicFieldViewModel field in dynamicFields)
             {
                 // The template reads each field through a data element with id "text"; image
-                // fields send a resolved path instead of the raw value. The backslash-quote
+                // fields with a value send a resolved path instead of the raw value, an empty one
+                // is sent as it is. The backslash-quote
                 // escapes stay in the output so the string can be embedded inside a quoted command
                 // argument.
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.Name, field.IsImage ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.Name, field.IsImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
             }
             xml.Append("</templateData>");
 
@@ -45,7 +46,7 @@ namespace PelnoVex.Manager.Helpers
             xml.Append("<templateData>");
             foreach (LeagueOptionMapping field in dynamicFields)
             {
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, field.IsImage ? FileHelper.GetImagePath(field.ColumnName, pathType, channel) : field.ColumnName);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, field.IsImage && !string.IsNullOrEmpty(field.ColumnName) ? FileHelper.GetImagePath(field.ColumnName, pathType, channel) : field.ColumnName);
             }
             xml.Append("</templateData>");
 
@@ -67,7 +68,7 @@ namespace PelnoVex.Manager.Helpers
                 // The image flag comes from the first field with that name; later duplicates with
                 // a different flag are ignored.
                 var isImage = playlistFields.First(t => t.FieldName == field.FieldName).IsImage;
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, isImage ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, isImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
             }
             xml.Append("</templateData>");
             return xml.ToString();
