@@ -19,5 +19,7 @@ namespace PelnoVex.Shared.Entities
         public ICollection<Club> Clubs { get; set; }
 
         public ICollection<League> Leagues { get; set; }
+
+        public override string ToString() => Name;
     }
 }
