@@ -29,9 +29,8 @@ namespace PelnoVex.Manager.Helpers
             {
                 // The template reads each field through a data element with id "text"; image
                 // fields with a value send a resolved path instead of the raw value, an empty one
-                // is sent as it is. The backslash-quote
-                // escapes stay in the output so the string can be embedded inside a quoted command
-                // argument.
+                // is sent as it is. The backslash-quote escapes stay in the output so the string
+                // can be embedded inside a quoted command argument.
                 xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.Name, field.IsImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
             }
             xml.Append("</templateData>");
