@@ -29,22 +29,21 @@ namespace PelnoVex.Updater
 
             FtpWebRequest request = CreateFtpWebRequest(uri.ToString());
             request.Method = WebRequestMethods.Ftp.DownloadFile;
-            Stream reader = request.GetResponse().GetResponseStream();
-
-            FileStream fileStream = new FileStream(localFile, FileMode.Create);
-
-            while (true)
+            using (FtpWebResponse response = (FtpWebResponse)request.GetResponse())
+            using (Stream reader = response.GetResponseStream())
+            using (FileStream fileStream = new FileStream(localFile, FileMode.Create))
             {
-                bytesRead = reader.Read(buffer, 0, buffer.Length);
-
-                if (bytesRead == 0)
+                while (true)
                 {
-                    break;
-                }
-                fileStream.Write(buffer, 0, bytesRead);
-            }
+                    bytesRead = reader.Read(buffer, 0, buffer.Length);
 
-            fileStream.Close();
+                    if (bytesRead == 0)
+                    {
+                        break;
+                    }
+                    fileStream.Write(buffer, 0, bytesRead);
+                }
+            }
         }
 
         private static bool IsInsideFolder(string path, string folder)

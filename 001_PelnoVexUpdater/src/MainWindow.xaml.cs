@@ -131,6 +131,7 @@ namespace PelnoVex.Updater
             using (HttpResponseMessage response = await client.GetAsync(UPDATE_URL).ConfigureAwait(false))
             using (HttpContent content = response.Content)
             {
+                response.EnsureSuccessStatusCode();
                 string result = await content.ReadAsStringAsync().ConfigureAwait(false);
 
                 return JsonConvert.DeserializeObject<List<UpdateParameterDto>>(result);
