@@ -28,11 +28,11 @@ namespace PelnoVex.Tests
         [Fact]
         public void Dynamic_fields_give_one_component_each_and_images_with_a_value_a_path_on_the_server()
         {
-            var title = new DynamicFieldViewModel("title", 1) { FieldValue = "Goal" };
+            var title = new DynamicFieldViewModel("title", 1) { FieldValue = "Goal & <\"Win\">" };
             var logo = new DynamicFieldViewModel("logo", 3) { FieldValue = "club.png" };
             var emptyImage = new DynamicFieldViewModel("photo", 3);
 
-            Assert.Equal("<templateData>" + Data("title", "Goal") + Data("logo", "/srv/caspar/Images/club.png") + Data("photo", "") + "</templateData>",
+            Assert.Equal("<templateData>" + Data("title", "Goal &amp; &lt;&quot;Win&quot;&gt;") + Data("logo", "/srv/caspar/Images/club.png") + Data("photo", "") + "</templateData>",
                 XmlHelper.GetTemplateData(channel, new List<DynamicFieldViewModel> { title, logo, emptyImage }));
         }
 
@@ -68,9 +68,9 @@ namespace PelnoVex.Tests
         [Fact]
         public void Results_rows_carry_both_scores()
         {
-            var xml = XmlLeagueHelper.GetResultsData(channel, new List<DynamicFieldViewModel>(), new List<Match> { NewMatch("Alpha", "Beta", 4, 18, 2, 1) });
+            var xml = XmlLeagueHelper.GetResultsData(channel, new List<DynamicFieldViewModel>(), new List<Match> { NewMatch("Alpha & Co", "Beta", 4, 18, 2, 1) });
 
-            Assert.Contains("<groupData id=\\\"0\\\"><groupRows><rowData id=\\\"0\\\"><data id=\\\"HomeClub\\\" value=\\\"Alpha\\\" />", xml);
+            Assert.Contains("<groupData id=\\\"0\\\"><groupRows><rowData id=\\\"0\\\"><data id=\\\"HomeClub\\\" value=\\\"Alpha &amp; Co\\\" />", xml);
             Assert.Contains("<data id=\\\"HomeScore\\\" value=\\\"2\\\" /><data id=\\\"AwayScore\\\" value=\\\"1\\\" /></rowData>", xml);
         }
 

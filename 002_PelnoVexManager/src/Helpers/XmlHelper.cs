@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Security;
 using System.Text;
 
 namespace PelnoVex.Manager.Helpers
@@ -31,7 +32,7 @@ namespace PelnoVex.Manager.Helpers
                 // fields with a value send a resolved path instead of the raw value, an empty one
                 // is sent as it is. The backslash-quote escapes stay in the output so the string
                 // can be embedded inside a quoted command argument.
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.Name, field.IsImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.Name, SecurityElement.Escape(field.IsImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue));
             }
             xml.Append("</templateData>");
 
@@ -45,7 +46,7 @@ namespace PelnoVex.Manager.Helpers
             xml.Append("<templateData>");
             foreach (LeagueOptionMapping field in dynamicFields)
             {
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, field.IsImage && !string.IsNullOrEmpty(field.ColumnName) ? FileHelper.GetImagePath(field.ColumnName, pathType, channel) : field.ColumnName);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, SecurityElement.Escape(field.IsImage && !string.IsNullOrEmpty(field.ColumnName) ? FileHelper.GetImagePath(field.ColumnName, pathType, channel) : field.ColumnName));
             }
             xml.Append("</templateData>");
 
@@ -67,7 +68,7 @@ namespace PelnoVex.Manager.Helpers
                 // The image flag comes from the first field with that name; later duplicates with
                 // a different flag are ignored.
                 var isImage = playlistFields.First(t => t.FieldName == field.FieldName).IsImage;
-                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, isImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue);
+                xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", field.FieldName, SecurityElement.Escape(isImage && !string.IsNullOrEmpty(field.FieldValue) ? FileHelper.GetImagePath(field.FieldValue, pathType, channel) : field.FieldValue));
             }
             xml.Append("</templateData>");
             return xml.ToString();
@@ -80,14 +81,14 @@ namespace PelnoVex.Manager.Helpers
             xml.Append("<templateData>");
             // Line breaks become ";" so a multi-line value travels as one separated list.
             // fieldValue must not be null.
-            xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", fieldName, fieldValue.Replace(Environment.NewLine, ";"));
+            xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", fieldName, SecurityElement.Escape(fieldValue.Replace(Environment.NewLine, ";")));
             // A null or empty dictionary adds nothing; extra parameters follow the main field in
             // dictionary enumeration order.
             if (additionalParams?.Count > 0)
             {
                 foreach (KeyValuePair<string, string> param in additionalParams)
                 {
-                    xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", param.Key, param.Value);
+                    xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", param.Key, SecurityElement.Escape(param.Value));
                 }
             }
             xml.Append("</templateData>");
@@ -109,13 +110,13 @@ namespace PelnoVex.Manager.Helpers
             // which falls back to the first column.
             var mapping = mappings.SingleOrDefault(t => t.FieldName == fieldName);
             string fieldValue = GetTextFromDataSource(data, mapping);
-            xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", fieldName, fieldValue);
+            xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", fieldName, SecurityElement.Escape(fieldValue));
 
             if (additionalParams?.Count > 0)
             {
                 foreach (KeyValuePair<string, string> param in additionalParams)
                 {
-                    xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", param.Key, param.Value);
+                    xml.AppendFormat("<componentData id=\\\"{0}\\\"><data id=\\\"text\\\" value=\\\"{1}\\\" /></componentData>", param.Key, SecurityElement.Escape(param.Value));
                 }
             }
             xml.Append("</templateData>");

@@ -5,6 +5,7 @@ using PelnoVex.Manager.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Text;
 
 namespace PelnoVex.Manager.Helpers
@@ -73,10 +74,10 @@ namespace PelnoVex.Manager.Helpers
             {
                 xml.AppendFormat("<rowData id=\\\"{0}\\\">", i);
                 // Every match must have both clubs set, or building the row throws.
-                xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", matches[i].HomeClub.Name);
-                xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(matches[i].HomeClub.ImagePath, pathType, channel));
-                xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", matches[i].AwayClub.Name);
-                xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(matches[i].AwayClub.ImagePath, pathType, channel));
+                xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(matches[i].HomeClub.Name));
+                xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(matches[i].HomeClub.ImagePath, pathType, channel)));
+                xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(matches[i].AwayClub.Name));
+                xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(matches[i].AwayClub.ImagePath, pathType, channel)));
                 xml.AppendFormat("<data id=\\\"StartDateTime\\\" value=\\\"{0}\\\" />", matches[i].sStartDateTime);
                 xml.AppendFormat("<data id=\\\"StartTime\\\" value=\\\"{0}\\\" />", matches[i].sStartTime);
                 xml.Append("</rowData>");
@@ -118,10 +119,10 @@ namespace PelnoVex.Manager.Helpers
                     {
                         // Row ids restart at 0 inside each day group.
                         xml.AppendFormat("<rowData id=\\\"{0}\\\">", i);
-                        xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", day[i].HomeClub.Name);
-                        xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(day[i].HomeClub.ImagePath, pathType, channel));
-                        xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", day[i].AwayClub.Name);
-                        xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(day[i].AwayClub.ImagePath, pathType, channel));
+                        xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(day[i].HomeClub.Name));
+                        xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(day[i].HomeClub.ImagePath, pathType, channel)));
+                        xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(day[i].AwayClub.Name));
+                        xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(day[i].AwayClub.ImagePath, pathType, channel)));
                         xml.AppendFormat("<data id=\\\"StartDateTime\\\" value=\\\"{0}\\\" />", day[i].sStartDateTime);
                         xml.AppendFormat("<data id=\\\"StartTime\\\" value=\\\"{0}\\\" />", day[i].sStartTime);
                         xml.Append("</rowData>");
@@ -173,10 +174,10 @@ namespace PelnoVex.Manager.Helpers
             for (int i = 0; i < matches.Count; i++)
             {
                 xml.AppendFormat("<rowData id=\\\"{0}\\\">", i);
-                xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", matches[i].HomeClub.Name);
-                xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(matches[i].HomeClub.ImagePath, pathType, channel));
-                xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", matches[i].AwayClub.Name);
-                xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(matches[i].AwayClub.ImagePath, pathType, channel));
+                xml.AppendFormat("<data id=\\\"HomeClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(matches[i].HomeClub.Name));
+                xml.AppendFormat("<data id=\\\"HomeLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(matches[i].HomeClub.ImagePath, pathType, channel)));
+                xml.AppendFormat("<data id=\\\"AwayClub\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(matches[i].AwayClub.Name));
+                xml.AppendFormat("<data id=\\\"AwayLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(matches[i].AwayClub.ImagePath, pathType, channel)));
                 xml.AppendFormat("<data id=\\\"HomeScore\\\" value=\\\"{0}\\\" />", matches[i].HomeScore);
                 xml.AppendFormat("<data id=\\\"AwayScore\\\" value=\\\"{0}\\\" />", matches[i].AwayScore);
                 xml.Append("</rowData>");
@@ -228,8 +229,8 @@ namespace PelnoVex.Manager.Helpers
                 // Row ids are list positions starting at 0, independent of Rank.
                 xml.AppendFormat("<rowData id=\\\"{0}\\\">", i);
                 xml.AppendFormat("<data id=\\\"Rank\\\" value=\\\"{0}\\\" />", standings[i].Rank);
-                xml.AppendFormat("<data id=\\\"ClubName\\\" value=\\\"{0}\\\" />", standings[i].ClubName);
-                xml.AppendFormat("<data id=\\\"ClubLogo\\\" value=\\\"{0}\\\" />", FileHelper.GetImagePath(standings[i].ClubLogo, pathType, channel));
+                xml.AppendFormat("<data id=\\\"ClubName\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(standings[i].ClubName));
+                xml.AppendFormat("<data id=\\\"ClubLogo\\\" value=\\\"{0}\\\" />", SecurityElement.Escape(FileHelper.GetImagePath(standings[i].ClubLogo, pathType, channel)));
                 xml.AppendFormat("<data id=\\\"Matches\\\" value=\\\"{0}\\\" />", standings[i].Matches);
                 xml.AppendFormat("<data id=\\\"Wins\\\" value=\\\"{0}\\\" />", standings[i].Wins);
                 xml.AppendFormat("<data id=\\\"Ties\\\" value=\\\"{0}\\\" />", standings[i].Ties);
