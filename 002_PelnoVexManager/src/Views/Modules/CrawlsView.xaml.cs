@@ -105,8 +105,6 @@ namespace PelnoVex.Manager.Views.Modules
 
                 UiHelper.SetBusyState();
 
-                this.ucProbel.AddPlayMessage();
-
                 int layerNumber = Convert.ToInt32(this.numLayer.Value);
                 string xml;
 
@@ -134,6 +132,8 @@ namespace PelnoVex.Manager.Views.Modules
 
                     xml = XmlHelper.GetTemplateData(this.selectedFieldName, this.txtFieldValue.Text, this.GetAdditionalParams());
                 }
+
+                this.ucProbel.AddPlayMessage();
 
                 this.casparService.PlayTemplate(this.selectedChannel, layerNumber, this.selectedTemplate, xml);
 
@@ -256,6 +256,13 @@ namespace PelnoVex.Manager.Views.Modules
                 int? dataSourceId;
                 if (this.rbUseDataSource.IsChecked == true)
                 {
+                    if (this.ucDataSource.SelectedDataSource == null)
+                    {
+                        UiHelper.ShowWarning("Select data source, please.", "Warning");
+
+                        return;
+                    }
+
                     // In data-source mode, only the field name is stored, with no value. The item
                     // refers to the data source by DataSourceId instead.
                     fieldValues = new List<PlaylistField> { new PlaylistField { FieldName = this.selectedFieldName } };
@@ -517,6 +524,7 @@ namespace PelnoVex.Manager.Views.Modules
             catch (Exception ex)
             {
                 LogHelper.LogException(ex);
+                Dispatcher.Invoke(() => UiHelper.ShowException(ex));
             }
         }
 

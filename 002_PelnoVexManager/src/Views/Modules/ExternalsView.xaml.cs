@@ -56,7 +56,7 @@ namespace PelnoVex.Manager.Views.Modules
             ucMapping.SelectedDataSource = ucDataSource.SelectedDataSource;
 
             // The worker runs the timed stop; it has no completion handler, so failures there are
-            // only logged.
+            // shown through the dispatcher.
             backgroundWorker.DoWork += BackgroundWorker_DoWork;
             GetRights();
         }
@@ -415,8 +415,9 @@ namespace PelnoVex.Manager.Views.Modules
             }
             catch (Exception ex)
             {
-                // There is no UI thread to show an error on here, so exceptions are only logged.
+                // This runs on the worker thread, so the error is shown through the dispatcher.
                 LogHelper.LogException(ex);
+                Dispatcher.Invoke(() => UiHelper.ShowException(ex));
             }
         }
     }

@@ -386,7 +386,7 @@ namespace PelnoVex.Manager.Views.Modules
         }
 
         /// <summary>
-        /// Runs on a worker thread. Errors are logged but never shown to the operator.
+        /// Runs on a worker thread. Errors are logged and shown to the operator through the dispatcher.
         /// </summary>
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -405,6 +405,7 @@ namespace PelnoVex.Manager.Views.Modules
             catch (Exception ex)
             {
                 LogHelper.LogException(ex);
+                Dispatcher.Invoke(() => UiHelper.ShowException(ex));
             }
         }
     }

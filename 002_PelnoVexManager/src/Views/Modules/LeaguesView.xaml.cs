@@ -789,8 +789,8 @@ namespace PelnoVex.Manager.Views.Modules {
         /// Runs on a worker thread after Play when the template has a duration. It sleeps for that
         /// duration, then stops the layer and optionally sends the router stop message. The stop
         /// uses the values captured at Play time, so changing the channel or layer in the meantime
-        /// does not redirect it. Exceptions are only logged here, because a worker thread cannot
-        /// show UI.
+        /// does not redirect it. Exceptions are logged and shown through the dispatcher, because a
+        /// worker thread cannot show UI.
         /// </summary>
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e) {
             try {
@@ -802,6 +802,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 }
             } catch (Exception ex) {
                 LogHelper.LogException(ex);
+                Dispatcher.Invoke(() => UiHelper.ShowException(ex));
             }
         }
     }

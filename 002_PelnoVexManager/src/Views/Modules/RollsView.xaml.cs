@@ -86,9 +86,6 @@ namespace PelnoVex.Manager.Views.Modules
                     return;
                 }
                 UiHelper.SetBusyState();
-                // The play message is added before the data checks below, so it is still added
-                // when Play returns early for a missing data source or empty static text.
-                ucProbel.AddPlayMessage();
                 var layer = Convert.ToInt32(numLayer.Value);
                 string data;
                 if (rbUseDataSource.IsChecked == true)
@@ -109,6 +106,7 @@ namespace PelnoVex.Manager.Views.Modules
                     }
                     data = XmlHelper.GetTemplateData(selectedFieldName, txtFieldValue.Text, GetAdditionalParams());
                 }
+                ucProbel.AddPlayMessage();
                 casparService.PlayTemplate(selectedChannel, layer, selectedTemplate, data);
                 // An auto-stop is queued only when the template has a duration and no earlier one
                 // is still waiting. A second Play during the wait gets no stop of its own; the
@@ -215,10 +213,13 @@ namespace PelnoVex.Manager.Views.Modules
                 int? dataSourceId;
                 if (rbUseDataSource.IsChecked == true)
                 {
+                    if (ucDataSource.SelectedDataSource == null)
+                    {
+                        UiHelper.ShowWarning("Select data source, please.", "Warning");
+                        return;
+                    }
                     fieldValues.Add(new PlaylistField { FieldName = selectedFieldName });
-                    // Assumes a data source is selected; if none is, this throws and the catch
-                    // below reports it. The playlist, channel and template used below are not
-                    // checked for null either.
+                    // The playlist, channel and template used below are not checked for null.
                     dataSourceId = ucDataSource.SelectedDataSource.ID;
                 }
                 else
@@ -456,8 +457,7 @@ namespace PelnoVex.Manager.Views.Modules
 
         /// <summary>
         /// Runs on a worker thread, so it blocks nothing in the UI while it waits out the template
-        /// duration. Exceptions are only logged here, because showing UI from this thread is not
-        /// done anywhere else in this class.
+        /// duration. Exceptions are logged and shown through the dispatcher.
         /// </summary>
         private void BackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -478,6 +478,7 @@ namespace PelnoVex.Manager.Views.Modules
             catch (Exception ex)
             {
                 Shared.Helpers.LogHelper.LogException(ex);
+                Dispatcher.Invoke(() => UiHelper.ShowException(ex));
             }
         }
     }
