@@ -65,6 +65,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
+                CasparStatusService.Start();
             }
         }
 
@@ -78,6 +79,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
+                CasparStatusService.Start();
             }
         }
 
@@ -114,6 +116,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
+                CasparStatusService.Start();
             }
         }
 
@@ -138,12 +141,22 @@ namespace PelnoVex.Manager.Views.Admin
                     CasparStatusService.Start();
                     return;
                 }
-                // The selected object is saved as Added with a suffix on its name. For example,
-                // "Main" becomes "Main duplicate".
-                selectedItem.ObjectState = ObjectState.Added;
-                selectedItem.Name += " duplicate";
+                // A copy of the selected channel is saved as Added with a suffix on its name. For
+                // example, "Main" becomes "Main duplicate".
+                var duplicate = new ChannelConfig
+                {
+                    ObjectState = ObjectState.Added,
+                    Name = selectedItem.Name + " duplicate",
+                    IsActive = selectedItem.IsActive,
+                    ServerAdress = selectedItem.ServerAdress,
+                    ServerPort = selectedItem.ServerPort,
+                    ServerChannel = selectedItem.ServerChannel,
+                    TemplatesFolderPath = selectedItem.TemplatesFolderPath,
+                    TemplatesFolderServerPath = selectedItem.TemplatesFolderServerPath
+                };
 
-                systemRepository.SaveChannel(selectedItem);
+                systemRepository.SaveChannel(duplicate);
+                selectedItem = duplicate;
 
                 ReloadData();
 
@@ -153,6 +166,7 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
+                CasparStatusService.Start();
             }
         }
 

@@ -96,6 +96,7 @@ namespace PelnoVex.Manager.Views.Admin
                 // The selected row is read at click time and kept, so the record that gets deleted
                 // is the one highlighted now.
                 selectedItem = dgMain.SelectedItem as Club;
+                if (selectedItem == null) return;
                 selectedItem.ObjectState = ObjectState.Deleted;
                 this.repository.SaveClub(selectedItem);
 

@@ -108,6 +108,7 @@ namespace PelnoVex.Manager.Views.Admin
                 UiHelper.SetBusyState();
 
                 this.selectedItem = dgMain.SelectedItem as TemplateExternal;
+                if (this.selectedItem == null) return;
                 this.selectedItem.ObjectState = ObjectState.Deleted;
                 this.systemRepository.SaveExternalTemplate(this.selectedItem);
 

@@ -96,6 +96,7 @@ namespace PelnoVex.Manager.Views.Admin
                 // The selected row is read at click time, so the record that gets deleted is the
                 // one highlighted now.
                 this.selectedItem = dgMain.SelectedItem as League;
+                if (this.selectedItem == null) return;
                 this.selectedItem.ObjectState = ObjectState.Deleted;
                 this.repository.SaveLeague(this.selectedItem);
 

@@ -59,9 +59,7 @@ namespace PelnoVex.Manager.Windows.Admin
                     var file = openFileDialog.FileName.Replace(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images"), string.Empty);
                     if (file.StartsWith("\\"))
                     {
-                        // Removes every backslash, not only the leading one, so a file in a
-                        // subfolder ends up with its folder and file names run together.
-                        file = file.Replace("\\", string.Empty);
+                        file = file.Substring(1);
                     }
 
                     txtImagePath.Text = file;

@@ -58,8 +58,7 @@ namespace PelnoVex.Manager.Windows.Admin
                     var file = openFileDialog.FileName.Replace(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fonts"), string.Empty);
                     if (file.StartsWith("\\"))
                     {
-                        // Every backslash is removed, not just the leading one.
-                        file = file.Replace("\\", string.Empty);
+                        file = file.Substring(1);
                     }
 
                     txtFilePath.Text = file;

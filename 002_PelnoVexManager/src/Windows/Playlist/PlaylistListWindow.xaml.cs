@@ -83,15 +83,15 @@ namespace PelnoVex.Manager.Windows.Playlist
 
         /// <summary>
         /// Reloads all playlists and restores the selection by ID, falling back to the first row
-        /// when the remembered playlist is gone or none was remembered. With a null or empty list
-        /// the old ItemsSource is left bound and only the count shows 0.
+        /// when the remembered playlist is gone or none was remembered. A null or empty list
+        /// empties the grid and the count shows 0.
         /// </summary>
         private void ReloadData()
         {
             var items = playlistRepository.GetPlaylists(false);
+            this.dgMain.ItemsSource = items;
             if (items?.Count > 0)
             {
-                this.dgMain.ItemsSource = items;
                 // SingleOrDefault throws if two playlists share the same ID.
                 this.dgMain.SelectedItem = items.SingleOrDefault(t => t.ID == selectedItem?.ID) ?? items[0];
                 txtItemsCount.Text = items.Count.ToString();
