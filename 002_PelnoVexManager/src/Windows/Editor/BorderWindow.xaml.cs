@@ -31,23 +31,22 @@ namespace PelnoVex.Manager.Windows.Editor
 		private void SetBorder()
 		{
 			// The border preset is read as "width style colour", so values[0] is the width and
-			// values[2] the colour, e.g. "2px solid #FF0000".
+			// values[2] the colour, e.g. "2px solid #FF0000"; the colour is the rest of the value.
 			var borderStyle = _templateItem.ItemStyles.SingleOrDefault(t => !t.IsDeleted && t.Preset == "Border");
 			if (borderStyle != null)
 			{
 				chkBorder.IsChecked = true;
-				var values = borderStyle.PropertyValue.Split(' ');
+				var values = borderStyle.PropertyValue.Split(new[] { ' ' }, 3);
 				txtColor.Text = values[2];
 				numWidth.Value = values[0].ConvertUnitToDouble();
+			}
 
-				// Radius is only loaded inside the border branch, so a saved radius without a
-				// border is not shown.
-				var radiusStyle = _templateItem.ItemStyles.SingleOrDefault(t => !t.IsDeleted && t.Preset == "BorderRadius");
-				if (radiusStyle != null)
-				{
-					chkRadius.IsChecked = true;
-					numRadius.Value = radiusStyle.PropertyValue.ConvertUnitToDouble();
-				}
+			// The radius is loaded whether or not a border is set.
+			var radiusStyle = _templateItem.ItemStyles.SingleOrDefault(t => !t.IsDeleted && t.Preset == "BorderRadius");
+			if (radiusStyle != null)
+			{
+				chkRadius.IsChecked = true;
+				numRadius.Value = radiusStyle.PropertyValue.ConvertUnitToDouble();
 			}
 		}
 		private void SetTransform()

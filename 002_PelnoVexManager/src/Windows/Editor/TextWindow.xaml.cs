@@ -81,8 +81,8 @@ namespace PelnoVex.Manager.Windows.Editor
                 chkTextShadow.IsChecked = true;
                 // Index 1 is skipped because the saved value repeats the size as both horizontal
                 // and vertical offset; the format is "size size blur colour", e.g. "2px 2px 4px
-                // #000".
-                string[] strValues = itemStyle.PropertyValue.Split(' ');
+                // #000". The colour is the rest of the value, so one with spaces stays whole.
+                string[] strValues = itemStyle.PropertyValue.Split(new[] { ' ' }, 4);
                 numTextShadowSize.Value = ConvertHelper.ConvertUnitToDouble(strValues[0]);
                 numTextShadowBlur.Value = ConvertHelper.ConvertUnitToDouble(strValues[2]);
                 txtTextShadowColor.Text = strValues[3];
