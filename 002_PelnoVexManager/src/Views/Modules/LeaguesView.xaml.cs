@@ -704,9 +704,8 @@ namespace PelnoVex.Manager.Views.Modules {
             List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Header);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
-            // Assumes the document mappings list has been loaded, that is, the template has at
-            // least one plain field.
-            foreach (DynamicFieldViewModel fieldMapping in (icMappings.ItemsSource as List<DynamicFieldViewModel>)) {
+            // The document mappings list is empty when the template has no plain field.
+            foreach (DynamicFieldViewModel fieldMapping in (icMappings.ItemsSource as List<DynamicFieldViewModel>) ?? new List<DynamicFieldViewModel>()) {
                 // SingleOrDefault throws if two stored mappings share a field name.
                 LeagueOptionMapping item = fieldMappings.SingleOrDefault(t => t.FieldName == fieldMapping.Name);
                 if (item != null) {
@@ -732,7 +731,7 @@ namespace PelnoVex.Manager.Views.Modules {
             List<LeagueOptionMapping> fieldMappings = repository.GetMappings(leagueOption.ID, (int)LeagueMappingType.Row);
             fieldMappings?.ForEach(t => t.ObjectState = ObjectState.Deleted);
 
-            foreach (LeagueMappingViewModel fieldMapping in (icRowMappings.ItemsSource as List<LeagueMappingViewModel>)) {
+            foreach (LeagueMappingViewModel fieldMapping in (icRowMappings.ItemsSource as List<LeagueMappingViewModel>) ?? new List<LeagueMappingViewModel>()) {
                 LeagueOptionMapping item = fieldMappings.SingleOrDefault(t => t.FieldName == fieldMapping.FieldName);
                 if (item != null) {
                     item.ObjectState = ObjectState.Modified;
