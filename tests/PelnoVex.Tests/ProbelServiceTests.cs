@@ -40,10 +40,13 @@ namespace PelnoVex.Tests
             ProbelService.AddConnectMessage(server, 3, 7);
             // Destination 16 is the DLE byte, which the message must send doubled.
             ProbelService.AddConnectMessage(server, 16, 3);
+            // The bytes of this one add up past 255, which the checksum wraps.
+            ProbelService.AddConnectMessage(server, 200, 100);
 
-            Assert.True(SpinWait.SpinUntil(() => router.Crosspoints.Count == 2, 5000));
+            Assert.True(SpinWait.SpinUntil(() => router.Crosspoints.Count == 3, 5000));
             Assert.Equal(7, router.Crosspoints[(0, 1, 3)]);
             Assert.Equal(3, router.Crosspoints[(0, 1, 16)]);
+            Assert.Equal(100, router.Crosspoints[(0, 1, 200)]);
 
             ProbelService.Stop();
             Assert.True(SpinWait.SpinUntil(() => ProbelService.IsFinished, 5000));

@@ -172,7 +172,7 @@ namespace PelnoVex.Shared.Services
 
             foreach (var b in data)
             {
-                crc = Convert.ToByte(crc + b);
+                crc = (byte)(crc + b);
             }
 
             // message is 255 - <crc> + 1 - in 9bit arithmetics
