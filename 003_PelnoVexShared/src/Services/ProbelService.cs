@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -23,7 +24,7 @@ namespace PelnoVex.Shared.Services
 
         private static BackgroundWorker backgroundWorker = new BackgroundWorker();
         private static List<ProbelServer> servers;
-        private static Dictionary<int, Queue<byte[]>> Messages = new Dictionary<int, Queue<byte[]>>();
+        private static ConcurrentDictionary<int, ConcurrentQueue<byte[]>> Messages = new ConcurrentDictionary<int, ConcurrentQueue<byte[]>>();
 
         public static event EventHandler StatusChanged;
 
@@ -47,7 +48,7 @@ namespace PelnoVex.Shared.Services
 
             if (!Messages.ContainsKey(server.ID))
             {
-                Messages.Add(server.ID, new Queue<byte[]>());
+                Messages.TryAdd(server.ID, new ConcurrentQueue<byte[]>());
             }
 
             Messages[server.ID].Enqueue(message);
@@ -129,9 +130,8 @@ namespace PelnoVex.Shared.Services
 
                         if (Messages.ContainsKey(server.ID) && Messages[server.ID].Count > 0)
                         {
-                            while (Messages[server.ID].Count > 0)
+                            while (Messages[server.ID].TryDequeue(out var message))
                             {
-                                var message = Messages[server.ID].Dequeue();
                                 stream.Write(message, 0, message.Length);
                                 LogHelper.LogSystemInfo($"ProBel command: {BitConverter.ToString(message)}");
                             }
