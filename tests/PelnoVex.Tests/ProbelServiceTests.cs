@@ -3,6 +3,9 @@ using PelnoVex.Shared.Infrastructure;
 using PelnoVex.Shared.Repository;
 using PelnoVex.Shared.Services;
 using Router.Stub;
+using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
@@ -51,6 +54,38 @@ namespace PelnoVex.Tests
             ProbelService.Stop();
             Assert.True(SpinWait.SpinUntil(() => ProbelService.IsFinished, 5000));
             Assert.True(SpinWait.SpinUntil(() => router.Connections == 0, 5000), "the connection to the router stays open");
+        }
+
+        [Fact]
+        public void Service_goes_off_when_its_router_refuses_or_drops_the_connection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = new ProbelServer { ObjectState = ObjectState.Added, ServerAdress = "127.0.0.1", ServerPort = ((IPEndPoint)listener.LocalEndpoint).Port, ProbelLevel = 1, IsActive = true };
+            listener.Stop();
+            repository.SaveProbelServer(server);
+            var changes = 0;
+            EventHandler changed = (s, e) => changes++;
+            ProbelService.StatusChanged += changed;
+
+            ProbelService.Start();
+            Assert.True(SpinWait.SpinUntil(() => ProbelService.IsFinished && changes == 2, 5000), "a refused connection leaves the service on");
+            Assert.Equal("SW-P-08: OFF", ProbelService.Status);
+            ProbelService.StatusChanged -= changed;
+
+            // This time the router accepts and then resets the connection.
+            listener = new TcpListener(IPAddress.Loopback, server.ServerPort);
+            listener.Start();
+            ProbelService.Start();
+            Assert.True(SpinWait.SpinUntil(listener.Pending, 5000));
+            using (var client = listener.AcceptTcpClient())
+            {
+                client.LingerState = new LingerOption(true, 0);
+            }
+            listener.Stop();
+            ProbelService.AddConnectMessage(server, 3, 7);
+            Assert.True(SpinWait.SpinUntil(() => ProbelService.IsFinished, 5000), "a lost connection keeps the service on");
+            Assert.False(ProbelService.IsRunning);
         }
 
         [Fact]

@@ -86,10 +86,18 @@ namespace PelnoVex.Shared.Services
             Parallel.ForEach(servers, server =>
             {
                 var client = new TcpClient();
-                client.Connect(server.ServerAdress, server.ServerPort);
-                LogHelper.LogSystemInfo($"ProBel connected: {server.ServerAdress}:{server.ServerPort}");
+                try
+                {
+                    client.Connect(server.ServerAdress, server.ServerPort);
+                    LogHelper.LogSystemInfo($"ProBel connected: {server.ServerAdress}:{server.ServerPort}");
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.LogException(ex);
+                }
 
-                while (IsRunning)
+                // A refused or lost connection ends this server's loop
+                while (IsRunning && client.Connected)
                 {
                     try
                     {
@@ -146,6 +154,7 @@ namespace PelnoVex.Shared.Services
                 client.Close();
             });
 
+            IsRunning = false;
             StatusChanged?.Invoke(null, null);
         }
 
