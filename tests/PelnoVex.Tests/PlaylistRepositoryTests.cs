@@ -1,3 +1,4 @@
+using PelnoVex.Shared.Context;
 using PelnoVex.Shared.Entities;
 using PelnoVex.Shared.Infrastructure;
 using PelnoVex.Shared.Repository;
@@ -86,9 +87,14 @@ namespace PelnoVex.Tests
             repository.DeletePlaylistItem(repository.GetPlaylistItems(playlist)[0].ID);
             Assert.Equal("B", repository.GetPlaylistItems(playlist).Single().PlaylistFields.Single(t => !t.IsHidden).FieldValue);
 
+            var itemId = repository.GetPlaylistItems(playlist).Single().ID;
             repository.DeletePlaylist(playlist.ID);
             Assert.Empty(repository.GetPlaylistItems(playlist));
             Assert.DoesNotContain(repository.GetPlaylists(false), t => t.ID == playlist.ID);
+            using (var context = new PelnoVexContext())
+            {
+                Assert.False(context.PlaylistProbels.Any(t => t.PlaylistItemId == itemId), "the item's router parameters stay");
+            }
         }
 
         [Fact]

@@ -55,6 +55,15 @@ namespace PelnoVex.Shared.Repository
                 foreach (var item in items)
                 {
 
+                    var probels = ctx.PlaylistProbels.Where(t => t.PlaylistItemId == item.ID).ToList();
+                    foreach (var probel in probels)
+                    {
+                        probel.ObjectState = ObjectState.Deleted;
+
+                        ctx.PlaylistProbels.Attach(probel);
+                        ctx.SyncObjectState(probel);
+                    }
+
                     var fields = ctx.PlaylistFields.Where(t => t.PlaylistItemId == item.ID).ToList();
                     foreach (var field in fields)
                     {
