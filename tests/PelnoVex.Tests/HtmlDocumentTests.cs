@@ -73,6 +73,10 @@ namespace PelnoVex.Tests
 
             var saved = editorRepository.GetTemplate(template.ID);
             var items = editorRepository.GetTemplateItems(template.ID);
+            // Deleted in the editor but not yet saved: it has no markup, so no script may look it up.
+            var gone = Item(root, "Gone", 1, "Away");
+            gone.ObjectState = ObjectState.Deleted;
+            items.Add(gone);
             var playout = new HtmlDocument().GetDocument(saved, items);
             var preview = new HtmlDocument().GetDocument(saved, items, true, true);
 
@@ -104,6 +108,7 @@ namespace PelnoVex.Tests
 
             Assert.Contains("document.getElementById(\"Title\").innerHTML = ", playout);
             Assert.Contains("document.getElementById(\"Logo\").firstChild.src = ", playout);
+            Assert.DoesNotContain("Gone", playout);
             Assert.Contains("newsLines = $(xmlDocument).find(\"componentData[id = 'News'] data\")", playout);
             Assert.Contains("var newsLines = [], ", playout);
             Assert.DoesNotContain("$(document).ready", playout);

@@ -188,15 +188,15 @@ namespace PelnoVex.Shared.Html5
             var result = new System.Text.StringBuilder();
             result.AppendLine("function update(data) {");
             result.AppendLine(" var xmlDocument = $.parseXML(data);");
-            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsSingle))
+            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsSingle && !t.IsDeleted))
             {
                 result.AppendFormat(" document.getElementById(\"{0}\").innerHTML = $(xmlDocument).find(\"componentData[id = '{0}'] data\").attr('value');", item.FieldName).AppendLine();
             }
-            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsImage))
+            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsImage && !t.IsDeleted))
             {
                 result.AppendFormat(" document.getElementById(\"{0}\").firstChild.src = $(xmlDocument).find(\"componentData[id = '{0}'] data\").attr('value');", item.FieldName).AppendLine();
             }
-            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsCollection))
+            foreach (TemplateItem item in content.Where(t => !string.IsNullOrEmpty(t.FieldName) && t.IsCollection && !t.IsDeleted))
             {
                 result.AppendFormat(" if ({0}Lines.length == 0)", item.FieldNameLower).AppendLine(" {")
                         .AppendFormat("  {0}Lines = $(xmlDocument).find(\"componentData[id = '{1}'] data\").attr('value').split(';');", item.FieldNameLower, item.FieldName).AppendLine()
