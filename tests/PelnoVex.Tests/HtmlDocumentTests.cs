@@ -149,6 +149,8 @@ namespace PelnoVex.Tests
                 + "\" id=\"content-" + rowRoot.ScriptId + "' + groupIndex + '_' + index + '\">", html.Replace("\r\n", "\n"));
             Assert.Contains("} else {\n$('#Rows').append('<div class=\"content-" + alterRoot.ScriptId, html.Replace("\r\n", "\n"));
             Assert.Contains("<div class=\"content-" + rowClub.ScriptId + "\" id=\"Club' + groupIndex + '_' + index + '\">Alpha", html);
+            // A data refresh calls update again, which rebuilds the groups and rows in place of the old ones.
+            Assert.Contains(" $('#Rows').empty();\n $(xmlDocument).find('templateGroups').children().each(function(groupIndex) {\n  getGroupTemplate(groupIndex);", html.Replace("\r\n", "\n"));
             Assert.Contains("$('#Rows').append('<div class=\"content-" + groupRoot.ScriptId + "\" id=\"content-" + groupRoot.ScriptId + "' + groupIndex + '\">", html);
             Assert.Contains("document.getElementById(\"Group\" + groupIndex).innerHTML = $(this).find(\"headerData[id = 'group_name']\")", html);
             Assert.Contains("document.getElementById(\"Club\" + groupIndex + '_' + index).innerHTML = $(this).find(\"data[id = 'club_name']\")", html);

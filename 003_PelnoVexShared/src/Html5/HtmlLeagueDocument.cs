@@ -57,7 +57,7 @@ namespace PelnoVex.Shared.Html5
             htmlBuilder.AppendLine(this.GetGlobalVariables(content, false));
             htmlBuilder.AppendLine(this.GetPlayRowsFunction(content, rowTemplateItems, alterRowTemplateItems));
             htmlBuilder.AppendLine(this.GetStopRowsFunction(content, rowTemplateItems, alterRowTemplateItems));
-            htmlBuilder.AppendLine(this.GetUpdateRowsFunction(content, rowMappings, groupMappings));
+            htmlBuilder.AppendLine(this.GetUpdateRowsFunction(content, rowsContainerId, rowMappings, groupMappings));
             htmlBuilder.AppendLine(this.GetOtherFunctions(content));
             htmlBuilder.AppendLine(GetRowTemplateFunction(rowsContainerId, rowTemplateItems, alterRowTemplateItems));
             if (groupTemplateItems != null)
@@ -205,7 +205,7 @@ namespace PelnoVex.Shared.Html5
             return builder.ToString();
         }
 
-        private string GetUpdateRowsFunction(List<TemplateItem> content, List<LeagueMappingDto> rowMappings, List<LeagueMappingDto> groupMappings)
+        private string GetUpdateRowsFunction(List<TemplateItem> content, string rowsContainerId, List<LeagueMappingDto> rowMappings, List<LeagueMappingDto> groupMappings)
         {
             var builder = new StringBuilder();
 
@@ -224,7 +224,8 @@ namespace PelnoVex.Shared.Html5
                 builder.AppendFormat(" document.getElementById(\"{0}\").firstChild.src = $(xmlDocument).find(\"componentData[id = '{0}'] data\").attr('value');", item.FieldName).AppendLine();
             }
 
-
+            // The groups and rows of the previous data are removed before they are added again
+            builder.AppendFormat(" $('#{0}').empty();", rowsContainerId).AppendLine();
             builder.AppendLine(" $(xmlDocument).find('templateGroups').children().each(function(groupIndex) {");
 
             if (groupMappings?.Count > 0)
