@@ -112,7 +112,7 @@ namespace PelnoVex.Shared.Helpers
                 else
                 {
                     var uri = new Uri(Assembly.GetEntryAssembly().GetName().CodeBase);
-                    var directoryInfo = new FileInfo(uri.AbsolutePath).Directory.FullName;
+                    var directoryInfo = new FileInfo(uri.LocalPath).Directory.FullName;
                     fullPath = Path.Combine(directoryInfo, directory, filePath);
                 }
             }
