@@ -59,7 +59,7 @@ namespace PelnoVex.Shared.Services
         private void SendCommand(string serverAdress, int serverPort, string command)
         {
             LogHelper.LogSystemInfo($"CasparCG command: {command}");
-            TcpClient tcpClient = new TcpClient();
+            using TcpClient tcpClient = new TcpClient();
             tcpClient.Connect(serverAdress, serverPort);
 
             if (tcpClient.Connected)
