@@ -18,11 +18,11 @@ namespace PelnoVex.Shared.Services
         public void ExportTemplateToFile(string templateId)
         {
             TemplateExportDto dto = ExportTemplate(templateId);
-            // The file path is relative to the current working directory, but the folder opened
-            // next is under the application base directory; the two match only when these are the
-            // same. The template name becomes the file name.
+            // The file path is relative to the current working directory, where the program creates
+            // its Exports folder, and that folder is opened next. The template name becomes the
+            // file name.
             File.WriteAllText(Path.Combine("Exports", $"{dto.Template.Name}.json"), JsonConvert.SerializeObject(dto));
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Exports");
+            var path = Path.GetFullPath("Exports");
             Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
