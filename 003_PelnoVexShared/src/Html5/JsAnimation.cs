@@ -2,6 +2,7 @@ using PelnoVex.Shared.Entities;
 using System;
 using System.Linq;
 using System.Text;
+using System.Web;
 
 namespace PelnoVex.Shared.Html5
 {
@@ -306,7 +307,7 @@ namespace PelnoVex.Shared.Html5
 
             if (isTest)
             {
-                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }));
+                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }).Select(HttpUtility.JavaScriptStringEncode));
                 variables.AppendFormat("var {0}Lines = ['{1}'], {0}LinesTemp = [], {0}Elements = [];", animation.TemplateItem.FieldNameLower, testText).AppendLine();
             }
             else
@@ -449,7 +450,7 @@ namespace PelnoVex.Shared.Html5
 
             if (isTest)
             {
-                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }));
+                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }).Select(HttpUtility.JavaScriptStringEncode));
                 variables.AppendFormat("var {0}Lines = ['{1}'], {0}Elements = [];", animation.TemplateItem.FieldNameLower, testText).AppendLine();
             }
             else
