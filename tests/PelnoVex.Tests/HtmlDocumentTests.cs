@@ -73,6 +73,10 @@ namespace PelnoVex.Tests
 
             var saved = editorRepository.GetTemplate(template.ID);
             var items = editorRepository.GetTemplateItems(template.ID);
+            // Deleted in the editor but not yet saved: it has no markup, so no script may look it up.
+            var gone = Item(root, "Gone", 1, "Away");
+            gone.ObjectState = ObjectState.Deleted;
+            items.Add(gone);
             var playout = new HtmlDocument().GetDocument(saved, items);
             var preview = new HtmlDocument().GetDocument(saved, items, true, true);
 
@@ -104,6 +108,7 @@ namespace PelnoVex.Tests
 
             Assert.Contains("document.getElementById(\"Title\").innerHTML = ", playout);
             Assert.Contains("document.getElementById(\"Logo\").firstChild.src = ", playout);
+            Assert.DoesNotContain("Gone", playout);
             Assert.Contains("newsLines = $(xmlDocument).find(\"componentData[id = 'News'] data\")", playout);
             Assert.Contains("var newsLines = [], ", playout);
             Assert.DoesNotContain("$(document).ready", playout);
@@ -144,6 +149,8 @@ namespace PelnoVex.Tests
                 + "\" id=\"content-" + rowRoot.ScriptId + "' + groupIndex + '_' + index + '\">", html.Replace("\r\n", "\n"));
             Assert.Contains("} else {\n$('#Rows').append('<div class=\"content-" + alterRoot.ScriptId, html.Replace("\r\n", "\n"));
             Assert.Contains("<div class=\"content-" + rowClub.ScriptId + "\" id=\"Club' + groupIndex + '_' + index + '\">Alpha", html);
+            // A data refresh calls update again, which rebuilds the groups and rows in place of the old ones.
+            Assert.Contains(" $('#Rows').empty();\n $(xmlDocument).find('templateGroups').children().each(function(groupIndex) {\n  getGroupTemplate(groupIndex);", html.Replace("\r\n", "\n"));
             Assert.Contains("$('#Rows').append('<div class=\"content-" + groupRoot.ScriptId + "\" id=\"content-" + groupRoot.ScriptId + "' + groupIndex + '\">", html);
             Assert.Contains("document.getElementById(\"Group\" + groupIndex).innerHTML = $(this).find(\"headerData[id = 'group_name']\")", html);
             Assert.Contains("document.getElementById(\"Club\" + groupIndex + '_' + index).innerHTML = $(this).find(\"data[id = 'club_name']\")", html);

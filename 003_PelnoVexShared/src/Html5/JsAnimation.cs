@@ -2,6 +2,7 @@ using PelnoVex.Shared.Entities;
 using System;
 using System.Linq;
 using System.Text;
+using System.Web;
 
 namespace PelnoVex.Shared.Html5
 {
@@ -306,7 +307,7 @@ namespace PelnoVex.Shared.Html5
 
             if (isTest)
             {
-                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }));
+                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }).Select(HttpUtility.JavaScriptStringEncode));
                 variables.AppendFormat("var {0}Lines = ['{1}'], {0}LinesTemp = [], {0}Elements = [];", animation.TemplateItem.FieldNameLower, testText).AppendLine();
             }
             else
@@ -361,6 +362,8 @@ namespace PelnoVex.Shared.Html5
                 .AppendLine("    } else {")
                 .AppendLine("      clearInterval(newElement.data('interval'));")
                 .AppendLine("      newElement.remove();")
+                .AppendFormat("      {0}Elements.shift();", animation.TemplateItem.FieldNameLower).AppendLine()
+                .AppendLine("      if (text == separator) return;")
                 .AppendFormat("      addNewElement({0}Lines[indexToAdd]);", animation.TemplateItem.FieldNameLower).AppendLine()
                 .AppendLine("      addNewElement(separator);")
                 .Append("      if (indexToAdd < ").Append(animation.TemplateItem.FieldNameLower).AppendLine("Lines.length - 1) {")
@@ -371,7 +374,6 @@ namespace PelnoVex.Shared.Html5
                 .AppendLine("        }")
                 .AppendLine("        indexToAdd = 0;")
                 .AppendLine("      }")
-                .AppendFormat("      {0}Elements.shift();{0}Elements.shift();", animation.TemplateItem.FieldNameLower).AppendLine()
                 .AppendLine("    }")
                 .AppendLine("  };")
                 .AppendLine("  newElement.data('interval', setInterval(newElement.marquee, refreshInterval));")
@@ -448,7 +450,7 @@ namespace PelnoVex.Shared.Html5
 
             if (isTest)
             {
-                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }));
+                var testText = string.Join("','", animation.TemplateItem.TemplateText.Split(new[] { ',', ';' }).Select(HttpUtility.JavaScriptStringEncode));
                 variables.AppendFormat("var {0}Lines = ['{1}'], {0}Elements = [];", animation.TemplateItem.FieldNameLower, testText).AppendLine();
             }
             else

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -23,7 +24,7 @@ namespace PelnoVex.Shared.Services
 
         private static BackgroundWorker backgroundWorker = new BackgroundWorker();
         private static List<ProbelServer> servers;
-        private static Dictionary<int, Queue<byte[]>> Messages = new Dictionary<int, Queue<byte[]>>();
+        private static ConcurrentDictionary<int, ConcurrentQueue<byte[]>> Messages = new ConcurrentDictionary<int, ConcurrentQueue<byte[]>>();
 
         public static event EventHandler StatusChanged;
 
@@ -47,7 +48,7 @@ namespace PelnoVex.Shared.Services
 
             if (!Messages.ContainsKey(server.ID))
             {
-                Messages.Add(server.ID, new Queue<byte[]>());
+                Messages.TryAdd(server.ID, new ConcurrentQueue<byte[]>());
             }
 
             Messages[server.ID].Enqueue(message);
@@ -85,10 +86,18 @@ namespace PelnoVex.Shared.Services
             Parallel.ForEach(servers, server =>
             {
                 var client = new TcpClient();
-                client.Connect(server.ServerAdress, server.ServerPort);
-                LogHelper.LogSystemInfo($"ProBel connected: {server.ServerAdress}:{server.ServerPort}");
+                try
+                {
+                    client.Connect(server.ServerAdress, server.ServerPort);
+                    LogHelper.LogSystemInfo($"ProBel connected: {server.ServerAdress}:{server.ServerPort}");
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.LogException(ex);
+                }
 
-                while (IsRunning)
+                // A refused or lost connection ends this server's loop
+                while (IsRunning && client.Connected)
                 {
                     try
                     {
@@ -129,9 +138,8 @@ namespace PelnoVex.Shared.Services
 
                         if (Messages.ContainsKey(server.ID) && Messages[server.ID].Count > 0)
                         {
-                            while (Messages[server.ID].Count > 0)
+                            while (Messages[server.ID].TryDequeue(out var message))
                             {
-                                var message = Messages[server.ID].Dequeue();
                                 stream.Write(message, 0, message.Length);
                                 LogHelper.LogSystemInfo($"ProBel command: {BitConverter.ToString(message)}");
                             }
@@ -146,6 +154,7 @@ namespace PelnoVex.Shared.Services
                 client.Close();
             });
 
+            IsRunning = false;
             StatusChanged?.Invoke(null, null);
         }
 
@@ -172,7 +181,7 @@ namespace PelnoVex.Shared.Services
 
             foreach (var b in data)
             {
-                crc = Convert.ToByte(crc + b);
+                crc = (byte)(crc + b);
             }
 
             // message is 255 - <crc> + 1 - in 9bit arithmetics
