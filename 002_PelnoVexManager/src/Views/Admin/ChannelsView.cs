@@ -65,7 +65,6 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
-                CasparStatusService.Start();
             }
         }
 
@@ -79,7 +78,6 @@ namespace PelnoVex.Manager.Views.Admin
             {
                 LogHelper.LogException(ex);
                 UiHelper.ShowException(ex);
-                CasparStatusService.Start();
             }
         }
 
@@ -195,17 +193,22 @@ namespace PelnoVex.Manager.Views.Admin
             selectedItem = dgMain.SelectedItem as ChannelConfig;
             if (selectedItem != null)
             {
-                // Polling is paused for the whole dialog and restarted whether the edit was saved
-                // or cancelled.
+                // Polling is paused for the whole dialog and restarted whether the edit was saved,
+                // cancelled or failed.
                 CasparStatusService.Stop();
 
-                var view = new ChannelWindow(selectedItem);
-                if (view.ShowDialog() == true)
+                try
                 {
-                    ReloadData();
+                    var view = new ChannelWindow(selectedItem);
+                    if (view.ShowDialog() == true)
+                    {
+                        ReloadData();
+                    }
                 }
-
-                CasparStatusService.Start();
+                finally
+                {
+                    CasparStatusService.Start();
+                }
             }
         }
 
