@@ -112,8 +112,8 @@ namespace PelnoVex.Shared.Helpers
                 else
                 {
                     var uri = new Uri(Assembly.GetEntryAssembly().GetName().CodeBase);
-                    var directoryInfo = new FileInfo(uri.LocalPath).Directory.FullName;
-                    fullPath = Path.Combine(directoryInfo, directory, filePath);
+                    var applicationDirectory = new FileInfo(uri.LocalPath).Directory.FullName;
+                    fullPath = Path.Combine(applicationDirectory, directory, filePath);
                 }
             }
 

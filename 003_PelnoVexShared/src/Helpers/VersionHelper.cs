@@ -17,9 +17,9 @@ namespace PelnoVex.Shared.Helpers
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
-            DateTime nowDateTime = new DateTime(2000, 1, 1);
-            nowDateTime = nowDateTime.AddDays(fileVersionInfo.FileBuildPart);
-            return nowDateTime.ToString("dd.MM.yyyy");
+            DateTime buildDate = new DateTime(2000, 1, 1);
+            buildDate = buildDate.AddDays(fileVersionInfo.FileBuildPart);
+            return buildDate.ToString("dd.MM.yyyy");
         }
     }
 }

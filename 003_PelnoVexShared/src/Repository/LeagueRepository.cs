@@ -190,7 +190,7 @@ namespace PelnoVex.Shared.Repository
             }
         }
 
-        public List<Standing> GetStandings(int seasonId, int roundNumnber)
+        public List<Standing> GetStandings(int seasonId, int roundNumber)
         {
             string sqlText = File.ReadAllText("standings.txt");
             using (var context = new PelnoVexContext())
@@ -199,7 +199,7 @@ namespace PelnoVex.Shared.Repository
                 // bound by name, so renaming either side breaks the query. The file is read
                 // relative to the process working directory on every call, and a missing file
                 // throws before any database work.
-                return context.Database.SqlQuery<Standing>(sqlText, new SQLiteParameter("SeasonId", seasonId), new SQLiteParameter("RoundNumber", roundNumnber)).ToList();
+                return context.Database.SqlQuery<Standing>(sqlText, new SQLiteParameter("SeasonId", seasonId), new SQLiteParameter("RoundNumber", roundNumber)).ToList();
             }
         }
         

@@ -162,26 +162,26 @@ namespace PelnoVex.Shared.Repository
 
         }
 
-        public PlaylistItem SavePlaylistItem(PlaylistItem playlist)
+        public PlaylistItem SavePlaylistItem(PlaylistItem playlistItem)
         {
 
             using (var ctx = new PelnoVexContext())
             {
                 // The order is assigned only for new items; modified items keep whatever Order the
                 // caller set, which the reorder methods rely on.
-                if (playlist.ObjectState == ObjectState.Added)
+                if (playlistItem.ObjectState == ObjectState.Added)
                 {
                     // Max over an empty playlist yields null because Order is nullable, so the
                     // first item gets 1. Example: existing orders 1..4 give 5. Two items added at
                     // the same time can read the same max and get equal orders.
-                    var max = ctx.PlaylistItems.Where(t => t.PlaylistId == playlist.PlaylistId).Max(t => t.Order);
-                    playlist.Order = (max ?? 0) + 1;
+                    var max = ctx.PlaylistItems.Where(t => t.PlaylistId == playlistItem.PlaylistId).Max(t => t.Order);
+                    playlistItem.Order = (max ?? 0) + 1;
                 }
-                ctx.PlaylistItems.Attach(playlist);
-                ctx.SyncObjectState(playlist);
+                ctx.PlaylistItems.Attach(playlistItem);
+                ctx.SyncObjectState(playlistItem);
                 ctx.SaveChanges();
 
-                return playlist;
+                return playlistItem;
             }
 
 
@@ -310,11 +310,11 @@ namespace PelnoVex.Shared.Repository
                     ctx.SyncObjectState(item);
 
                 }
-                var playlist = ctx.PlaylistItems.Single(t => t.ID == playlistItemId);
-                playlist.ObjectState = ObjectState.Deleted;
+                var playlistItem = ctx.PlaylistItems.Single(t => t.ID == playlistItemId);
+                playlistItem.ObjectState = ObjectState.Deleted;
 
-                ctx.PlaylistItems.Attach(playlist);
-                ctx.SyncObjectState(playlist);
+                ctx.PlaylistItems.Attach(playlistItem);
+                ctx.SyncObjectState(playlistItem);
                 ctx.SaveChanges();
             }
 

@@ -66,7 +66,7 @@ namespace PelnoVex.Shared.Repository
             {
                 // DataSourceType is loaded eagerly because the context is gone by the time callers
                 // read it.
-                var query = db.DataSources.Include(testc => testc.DataSourceType).AsQueryable();
+                var query = db.DataSources.Include(t => t.DataSourceType).AsQueryable();
 
                 if (onlyActive)
                 {
@@ -133,12 +133,12 @@ namespace PelnoVex.Shared.Repository
             }
         }
 
-        public void SaveExternalTemplate(TemplateExternal channel)
+        public void SaveExternalTemplate(TemplateExternal externalTemplate)
         {
             using (PelnoVexContext db = new PelnoVexContext())
             {
-                db.TemplatesExternal.Attach(channel);
-                db.SyncObjectState(channel);
+                db.TemplatesExternal.Attach(externalTemplate);
+                db.SyncObjectState(externalTemplate);
                 db.SaveChanges();
             }
         }

@@ -227,22 +227,22 @@ namespace PelnoVex.Shared.Services
             //save template item animations
             foreach (var item in data.Animations)
             {
-                var templateItemStyle = editorRepository.GetTemplateItemAnimation(item.ID);
+                var templateItemAnimation = editorRepository.GetTemplateItemAnimation(item.ID);
 
-                if (templateItemStyle == null)
+                if (templateItemAnimation == null)
                 {
-                    templateItemStyle = new TemplateItemAnimation() { ObjectState = ObjectState.Added, ID = item.ID, TemplateItemId = item.TemplateItemId };
+                    templateItemAnimation = new TemplateItemAnimation() { ObjectState = ObjectState.Added, ID = item.ID, TemplateItemId = item.TemplateItemId };
                 }
                 else
                 {
-                    templateItemStyle.ObjectState = ObjectState.Modified;
+                    templateItemAnimation.ObjectState = ObjectState.Modified;
                 }
 
-                templateItemStyle.PhaseId = item.PhaseId;
-                templateItemStyle.AnimationId = item.AnimationId;
-                templateItemStyle.Duration = item.Duration;
-                templateItemStyle.Delay = item.Delay;
-                editorRepository.SaveTemplateItemAnimation(templateItemStyle);
+                templateItemAnimation.PhaseId = item.PhaseId;
+                templateItemAnimation.AnimationId = item.AnimationId;
+                templateItemAnimation.Duration = item.Duration;
+                templateItemAnimation.Delay = item.Delay;
+                editorRepository.SaveTemplateItemAnimation(templateItemAnimation);
             }
 
             editorRepository.SaveTemplateModules(template.ID, data.Modules);
