@@ -78,9 +78,7 @@ namespace PelnoVex.Shared.Html5
             // children
             css.Append(GetChildCss(content, contentRoot, isPreview));
 
-            var result = css.ToString();
-
-            return result;
+            return css.ToString();
         }
 
         /// <summary>

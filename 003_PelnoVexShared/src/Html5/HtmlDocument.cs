@@ -91,7 +91,7 @@ namespace PelnoVex.Shared.Html5
             }
             cssBuilder.Append("font-size: ")
                     .Append(template.FontSize)
-                    .Append(template.UnitTypeId == 2 ? "px" : "vmin")
+                    .Append(template.UnitTypeId == (int)Enums.UnitType.Pixel ? "px" : "vmin")
                     .AppendLine("; }");
             cssBuilder.Append("*, *:before, *:after { box-sizing: inherit; }");
             return cssBuilder.ToString();
@@ -122,7 +122,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == (int)PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(jsAnimation.GetAnimationSetup(itemAnimation, false));
                     }
@@ -132,7 +132,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == (int)PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(jsAnimation.GetAnimation(itemAnimation));
                     }
@@ -151,7 +151,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == (int)PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(jsAnimation.GetAnimationSetup(itemAnimation, false));
                         if ((itemAnimation.Duration ?? 0) + (itemAnimation.Delay ?? 0) > duration)
@@ -165,7 +165,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (TemplateItemAnimation itemAnimation in item.ItemAnimations.Where(t => t.PhaseId == (int)PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(jsAnimation.GetAnimation(itemAnimation));
                     }

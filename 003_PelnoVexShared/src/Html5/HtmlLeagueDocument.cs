@@ -87,7 +87,7 @@ namespace PelnoVex.Shared.Html5
                 if (item.ItemAnimations.Count > 0)
                 {
                     // Play
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, false));
                     }
@@ -99,7 +99,7 @@ namespace PelnoVex.Shared.Html5
                 if (item.ItemAnimations.Count > 0)
                 {
                     // Play
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, null));
                     }
@@ -114,7 +114,7 @@ namespace PelnoVex.Shared.Html5
                 if (item.ItemAnimations.Count > 0)
                 {
                     // Play
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, true));
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, 200));
@@ -127,7 +127,7 @@ namespace PelnoVex.Shared.Html5
                 if (item.ItemAnimations.Count > 0)
                 {
                     // Play
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 1 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Play && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, true));
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, 200));
@@ -152,7 +152,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, false));
                     }
@@ -163,7 +163,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, null));
                     }
@@ -177,7 +177,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, true));
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, 200));
@@ -189,7 +189,7 @@ namespace PelnoVex.Shared.Html5
             {
                 if (item.ItemAnimations.Count > 0)
                 {
-                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == 2 && !t.IsDeleted))
+                    foreach (var animation in item.ItemAnimations.Where(t => t.PhaseId == (int)Enums.PhaseType.Stop && !t.IsDeleted))
                     {
                         builder.AppendLine(this.jsAnimation.GetAnimationSetup(animation, true));
                         builder.AppendLine(this.jsAnimation.GetAnimation(animation, 200));

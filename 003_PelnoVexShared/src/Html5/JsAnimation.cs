@@ -1,4 +1,5 @@
 using PelnoVex.Shared.Entities;
+using PelnoVex.Shared.Enums;
 using System;
 using System.Linq;
 using System.Text;
@@ -10,12 +11,12 @@ namespace PelnoVex.Shared.Html5
     {
         public string GetGlobalVariables(TemplateItemAnimation animation, bool isTest = false)
         {
-            switch (animation.AnimationId)
+            switch ((AnimationType)animation.AnimationId)
             {
-                case 5:
-                case 6:
+                case AnimationType.HorizontalCrawl:
+                case AnimationType.VerticalCrawl:
                     return GetCrawlGlobalVariables(animation, isTest);
-                case 9:
+                case AnimationType.Roll:
                     return GetRollGlobalVariables(animation, isTest);
                 default:
                     return string.Empty;
@@ -24,23 +25,23 @@ namespace PelnoVex.Shared.Html5
 
         public string GetAnimationSetup(TemplateItemAnimation animation, bool useIndexes = false)
         {
-            switch (animation.AnimationId)
+            switch ((AnimationType)animation.AnimationId)
             {
-                case 1:
-                case 2:
+                case AnimationType.FadeIn:
+                case AnimationType.FadeOut:
                     return GetFadeSetup(animation, useIndexes);
-                case 3:
+                case AnimationType.HorizontalGrow:
                     return GetHorizontalGrowSetup(animation);
-                case 7:
+                case AnimationType.HorizontalShrink:
                     return GetHorizontalShrinkSetup(animation);
-                case 4:
+                case AnimationType.VerticalGrow:
                     return GetVerticalGrowSetup(animation);
-                case 8:
+                case AnimationType.VerticalShrink:
                     return GetVerticalShrinkSetup(animation);
-                case 5:
-                case 6:
+                case AnimationType.HorizontalCrawl:
+                case AnimationType.VerticalCrawl:
                     return GetCrawlSetup(animation);
-                case 9:
+                case AnimationType.Roll:
                     return GetRollSetup(animation);
                 default:
                     return string.Empty;
@@ -49,25 +50,25 @@ namespace PelnoVex.Shared.Html5
 
         public string GetAnimation(TemplateItemAnimation animation, int? rowDelay = null)
         {
-            switch (animation.AnimationId)
+            switch ((AnimationType)animation.AnimationId)
             {
-                case 1:
+                case AnimationType.FadeIn:
                     return GetFadeIn(animation, rowDelay);
-                case 2:
+                case AnimationType.FadeOut:
                     return GetFadeOut(animation, rowDelay);
-                case 3:
+                case AnimationType.HorizontalGrow:
                     return GetHorizontalGrow(animation);
-                case 7:
+                case AnimationType.HorizontalShrink:
                     return GetHorizontalShrink(animation);
-                case 4:
+                case AnimationType.VerticalGrow:
                     return GetVerticalGrow(animation);
-                case 8:
+                case AnimationType.VerticalShrink:
                     return GetVerticalShrink(animation);
-                case 5:
+                case AnimationType.HorizontalCrawl:
                     return GetHorizontalCrawl(animation);
-                case 6:
+                case AnimationType.VerticalCrawl:
                     return GetVerticalCrawl(animation);
-                case 9:
+                case AnimationType.Roll:
                     return GetRoll(animation);
                 default:
                     return string.Empty;
@@ -76,13 +77,13 @@ namespace PelnoVex.Shared.Html5
 
         public string GetOtherFunctions(TemplateItemAnimation animation)
         {
-            switch (animation.AnimationId)
+            switch ((AnimationType)animation.AnimationId)
             {
-                case 5:
+                case AnimationType.HorizontalCrawl:
                     return GetHorizontalCrawlFunctions(animation);
-                case 6:
+                case AnimationType.VerticalCrawl:
                     return GetVerticalCrawlFunctions(animation);
-                case 9:
+                case AnimationType.Roll:
                     return GetRollFunctions(animation);
                 default:
                     return string.Empty;

@@ -21,15 +21,15 @@ namespace PelnoVex.Shared.Services
         {
             switch (dataSource.TypeId)
             {
-                case 1:
+                case (int)Enums.DataSourceType.TextFile:
                     return GetFromTextFile(dataSource);
-                case 2:
+                case (int)Enums.DataSourceType.CsvFile:
                     return GetFromCsvFile(dataSource);
-                case 3:
+                case (int)Enums.DataSourceType.MySqlDb:
                     return GetFromMySql(dataSource);
-                case 4:
+                case (int)Enums.DataSourceType.MsSqlDb:
                     return GetFromSqlServer(dataSource);
-                case 5:
+                case (int)Enums.DataSourceType.ExcelFile:
                     return GetFromExcelFile(dataSource);
             }
             return null;
