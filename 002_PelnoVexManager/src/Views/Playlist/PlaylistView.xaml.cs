@@ -62,34 +62,34 @@ namespace PelnoVex.Manager.Views.Playlist
         {
             try
             {
-                var playlists = GetSelectedItems();
-                if (playlists?.Count > 0)
+                var selectedItems = GetSelectedItems();
+                if (selectedItems?.Count > 0)
                 {
-                    var notAvailableChannels = CheckChannels(playlists);
+                    var notAvailableChannels = CheckChannels(selectedItems);
                     if (notAvailableChannels?.Count > 1)
                         UiHelper.ShowWarning("Channels not available '" + string.Join(", ", notAvailableChannels) + "' and they will be skipped.", "Warning");
                     else if (notAvailableChannels?.Count > 0)
                         UiHelper.ShowWarning($"Channel '{notAvailableChannels[0]}' not available.", "Warning");
 
-                    foreach (var playlist in playlists)
+                    foreach (var item in selectedItems)
                     {
                         // Items on a down channel are skipped entirely: they are neither marked ON
                         // AIR nor sent to the server.
-                        if (notAvailableChannels.Contains(playlist.ChannelConfig))
+                        if (notAvailableChannels.Contains(item.ChannelConfig))
                             continue;
 
                         // The item is marked and saved as running before the template is sent. If
                         // PlayTemplate throws, the item stays ON AIR, and the catch below aborts
                         // the remaining items in the loop.
-                        StartItem(playlist);
-                        PlayTemplate(playlist);
+                        StartItem(item);
+                        PlayTemplate(item);
                     }
 
                     // The background loop is only needed for items that refresh from a data source
                     // or stop after a duration. Items without either keep running until they are
                     // stopped by hand. An item has a stop time once started with a duration, of
                     // its template or external template.
-                    if (playlists.Any(t => t.HasDataSourceInterval) || playlists.Any(t => t.StopTime.HasValue))
+                    if (selectedItems.Any(t => t.HasDataSourceInterval) || selectedItems.Any(t => t.StopTime.HasValue))
                         StartBackgroundWorker();
                 }
             }
@@ -104,24 +104,24 @@ namespace PelnoVex.Manager.Views.Playlist
         {
             try
             {
-                var playlists = GetSelectedItems();
-                if (playlists?.Count > 0)
+                var selectedItems = GetSelectedItems();
+                if (selectedItems?.Count > 0)
                 {
-                    var notAvailableChannels = CheckChannels(playlists);
+                    var notAvailableChannels = CheckChannels(selectedItems);
                     if (notAvailableChannels?.Count > 1)
                         UiHelper.ShowWarning("Channels not available '" + string.Join(", ", notAvailableChannels) + "' and they will be skipped.", "Warning");
                     else if (notAvailableChannels?.Count > 0)
                         UiHelper.ShowWarning($"Channel '{notAvailableChannels[0]}' not available.", "Warning");
 
-                    foreach (var playlist in playlists)
+                    foreach (var item in selectedItems)
                     {
-                        if (notAvailableChannels.Contains(playlist.ChannelConfig))
+                        if (notAvailableChannels.Contains(item.ChannelConfig))
                             continue;
 
                         // The template stop and the DEACTIVATE routing are sent before the item is
                         // marked stopped and saved.
-                        StopTemplate(playlist);
-                        StopItem(playlist);
+                        StopTemplate(item);
+                        StopItem(item);
                     }
                 }
             }
@@ -376,11 +376,10 @@ namespace PelnoVex.Manager.Views.Playlist
         {
             // Items fed by a data source cannot be edited here; their values come from the source.
             // The view is reloaded whether or not the dialog was confirmed.
-            if (dgPlaylistItems.SelectedItem is PlaylistItemViewModel playlist && !playlist.HasDataSource)
+            if (dgPlaylistItems.SelectedItem is PlaylistItemViewModel item && !item.HasDataSource)
             {
-                var playlistFieldsWindow = new PlaylistFieldsWindow(playlist.PlaylistItem);
-                var result = playlistFieldsWindow.ShowDialog();
-                if (result == true)
+                var playlistFieldsWindow = new PlaylistFieldsWindow(item.PlaylistItem);
+                if (playlistFieldsWindow.ShowDialog() == true)
                     ReloadPlaylistItems();
             }
 
@@ -388,48 +387,48 @@ namespace PelnoVex.Manager.Views.Playlist
         }
 
         #region helper methods
-        private void PlayTemplate(PlaylistItemViewModel playlist)
+        private void PlayTemplate(PlaylistItemViewModel item)
         {
-            UpdateProbel(playlist, PhaseType.Play);
+            UpdateProbel(item, PhaseType.Play);
 
-            if (playlist.HasDataSource)
+            if (item.HasDataSource)
             {
                 // The first field that is not hidden provides the field name for the data-source
                 // lookup, and hidden fields are passed as extra parameters. An item without a
                 // visible field throws here.
-                var templateData = XmlHelper.GetTemplateData(playlist.Template, playlist.DataSource, playlist.PlaylistFields.First(t => !t.IsHidden).FieldName, GetAdditionalParams(playlist.PlaylistFields));
-                casparService.PlayTemplate(playlist.ChannelConfig, playlist.Layer, playlist.Template, templateData);
+                var templateData = XmlHelper.GetTemplateData(item.Template, item.DataSource, item.PlaylistFields.First(t => !t.IsHidden).FieldName, GetAdditionalParams(item.PlaylistFields));
+                casparService.PlayTemplate(item.ChannelConfig, item.Layer, item.Template, templateData);
             }
-            else if (playlist.IsLeaguesModule)
+            else if (item.IsLeaguesModule)
             {
-                leagueService.PlayLeagueModuleTemplate(playlist.PlaylistItem);
+                leagueService.PlayLeagueModuleTemplate(item.PlaylistItem);
             }
             else
             {
                 // An item may have both an internal and an external template. Both are played on
                 // the same layer with the same data, the external one last.
-                var data = XmlHelper.GetTemplateData(playlist.ChannelConfig, playlist.PlaylistFields);
-                if(playlist.Template != null)
-                    casparService.PlayTemplate(playlist.ChannelConfig, playlist.Layer, playlist.Template, data);
-                if (playlist.TemplateExternal != null)
-                    casparService.PlayTemplate(playlist.ChannelConfig, playlist.Layer, playlist.TemplateExternal, data);
+                var data = XmlHelper.GetTemplateData(item.ChannelConfig, item.PlaylistFields);
+                if(item.Template != null)
+                    casparService.PlayTemplate(item.ChannelConfig, item.Layer, item.Template, data);
+                if (item.TemplateExternal != null)
+                    casparService.PlayTemplate(item.ChannelConfig, item.Layer, item.TemplateExternal, data);
             }
         }
 
-        private void StopTemplate(PlaylistItemViewModel playlist)
+        private void StopTemplate(PlaylistItemViewModel item)
         {
-            casparService.StopTemplate(playlist.ChannelConfig, playlist.Layer);
-            UpdateProbel(playlist, PhaseType.Stop);
+            casparService.StopTemplate(item.ChannelConfig, item.Layer);
+            UpdateProbel(item, PhaseType.Stop);
         }
 
-        private void UpdateTemplate(PlaylistItem playlist)
+        private void UpdateTemplate(PlaylistItem item)
         {
-            if (playlist.HasDataSource)
+            if (item.HasDataSource)
             {
-                var templateData = XmlHelper.GetTemplateData(playlist.Template, playlist.DataSource,
-                    playlist.PlaylistFields.First(t => !t.IsHidden).FieldName,
-                    GetAdditionalParams(playlist.PlaylistFields));
-                casparService.UpdateTemplate(playlist.ChannelConfig, playlist.Layer, templateData);
+                var templateData = XmlHelper.GetTemplateData(item.Template, item.DataSource,
+                    item.PlaylistFields.First(t => !t.IsHidden).FieldName,
+                    GetAdditionalParams(item.PlaylistFields));
+                casparService.UpdateTemplate(item.ChannelConfig, item.Layer, templateData);
             }
         }
 
@@ -515,14 +514,14 @@ namespace PelnoVex.Manager.Views.Playlist
                 backgroundWorker.RunWorkerAsync();
         }
 
-        private void UpdateProbel(PlaylistItemViewModel playlist, PhaseType phase)
+        private void UpdateProbel(PlaylistItemViewModel item, PhaseType phase)
         {
             // SingleOrDefault throws if a phase has more than one entry for the same field. When a
             // server is set, the destination and source entries are assumed to exist as well, and
             // both values must fit in a byte (0 to 255).
-            var probelServer = playlist.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int)phase && t.FieldName == "ProbelServerId");
-            var probelDestination = playlist.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int)phase && t.FieldName == "ProbelDestination");
-            var probelSource = playlist.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int) phase && t.FieldName == "ProbelSource");
+            var probelServer = item.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int)phase && t.FieldName == "ProbelServerId");
+            var probelDestination = item.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int)phase && t.FieldName == "ProbelDestination");
+            var probelSource = item.PlaylistProbels.SingleOrDefault(t => t.PhaseId == (int) phase && t.FieldName == "ProbelSource");
             if (probelServer != null)
             {
                 var server = systemRepository.GetProbelServerById(Convert.ToInt32(probelServer.FieldValue));
@@ -537,14 +536,14 @@ namespace PelnoVex.Manager.Views.Playlist
         {
             try
             {
-                var playlist = playlistRepository.GetRunningPlaylistItems();
+                var runningItems = playlistRepository.GetRunningPlaylistItems();
                 // A new list is created on every pass, so RunWorkerCompleted only sees the IDs
                 // collected by the pass that just finished.
                 itemsToStopFromBackground = new List<int>();
               
-                if (playlist?.Count > 0)
+                if (runningItems?.Count > 0)
                 {
-                    var items = backgroundItems = playlist.Select(t => new PlaylistItemViewModel(t)).ToList();
+                    var items = backgroundItems = runningItems.Select(t => new PlaylistItemViewModel(t)).ToList();
 
                     // Items are processed concurrently. Only the shared stop list is locked. Each
                     // item works on its own view model built from the repository, not on the bound
@@ -584,7 +583,7 @@ namespace PelnoVex.Manager.Views.Playlist
                     // has reached its stop time, the count drops to zero and the loop ends. Items
                     // that only needed an update, or whose channel was down, keep the count above
                     // zero.
-                    backgroundItemsCount = playlist.Count - itemsToStopFromBackground.Count;
+                    backgroundItemsCount = runningItems.Count - itemsToStopFromBackground.Count;
                 }
                 else backgroundItemsCount = 0;
             }
@@ -613,10 +612,10 @@ namespace PelnoVex.Manager.Views.Playlist
             {
                 if (itemsToStopFromBackground?.Count > 0)
                 {
-                    foreach (var item in itemsToStopFromBackground)
+                    foreach (var itemId in itemsToStopFromBackground)
                     {
-                        var playlist = playlistItemViewModels.SingleOrDefault(t => t.ID == item) ?? backgroundItems.Single(t => t.ID == item);
-                        StopItem(playlist);
+                        var item = playlistItemViewModels.SingleOrDefault(t => t.ID == itemId) ?? backgroundItems.Single(t => t.ID == itemId);
+                        StopItem(item);
                     }
                 }
 
