@@ -424,7 +424,7 @@ namespace PelnoVex.Manager.Views.Modules
                 this.cmbChannels.SelectedItem = channels[0];
             }
 
-            this.templates = this.editorRepository.GetTemplates(true, 2);
+            this.templates = this.editorRepository.GetTemplates(true, (int)Shared.Enums.ModuleType.Crawls);
             if (this.templates?.Count > 0)
             {
                 this.cmbTemplates.ItemsSource = this.templates;
@@ -465,8 +465,8 @@ namespace PelnoVex.Manager.Views.Modules
 
         private void ReloadMappings()
         {
-            List<int> excludedItems = new List<int>() { 2 };
-            this.dynamicFieldsMappings = this.mappingService.ReloadMappings(this.selectedTemplate, this.ucDataSource.SelectedDataSource, this.ucDataSource.DataSourceData, excludedItems);
+            List<int> fieldTypeIds = new List<int>() { (int)Shared.Enums.FieldType.Collection };
+            this.dynamicFieldsMappings = this.mappingService.ReloadMappings(this.selectedTemplate, this.ucDataSource.SelectedDataSource, this.ucDataSource.DataSourceData, fieldTypeIds);
             this.ucMapping.icMappings.ItemsSource = this.dynamicFieldsMappings;
         }
 

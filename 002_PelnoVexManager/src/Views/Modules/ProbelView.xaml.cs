@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PelnoVex.Manager.Helpers;
 using PelnoVex.Shared.Entities;
+using PelnoVex.Shared.Enums;
 using PelnoVex.Shared.Helpers;
 using PelnoVex.Shared.Repository;
 using PelnoVex.Shared.Services;
@@ -137,18 +138,18 @@ namespace PelnoVex.Manager.Views.Modules
             // is empty.
             if (this.SelectedProbelServer != null && this.chkProbelPlay.IsChecked == true)
             {
-                returnValue.Add(new PlaylistProbel {PhaseId = 1, FieldName = "ProbelServerId", FieldValue = this.SelectedProbelServer.ID.ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Play, FieldName = "ProbelServerId", FieldValue = this.SelectedProbelServer.ID.ToString()});
                 // These use the same byte conversion as the sent messages, so the stored values
                 // match the values sent, and out-of-range values throw.
-                returnValue.Add(new PlaylistProbel {PhaseId = 1, FieldName = "ProbelDestination", FieldValue = Convert.ToByte(this.numPlayDestination.Value).ToString()});
-                returnValue.Add(new PlaylistProbel {PhaseId = 1, FieldName = "ProbelSource", FieldValue = Convert.ToByte(this.numPlaySource.Value).ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Play, FieldName = "ProbelDestination", FieldValue = Convert.ToByte(this.numPlayDestination.Value).ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Play, FieldName = "ProbelSource", FieldValue = Convert.ToByte(this.numPlaySource.Value).ToString()});
             }
 
             if (this.SelectedProbelServer != null && this.chkProbelStop.IsChecked == true)
             {
-                returnValue.Add(new PlaylistProbel {PhaseId = 2, FieldName = "ProbelServerId", FieldValue = this.SelectedProbelServer.ID.ToString()});
-                returnValue.Add(new PlaylistProbel {PhaseId = 2, FieldName = "ProbelDestination", FieldValue = Convert.ToByte(this.numStopDestination.Value).ToString()});
-                returnValue.Add(new PlaylistProbel {PhaseId = 2, FieldName = "ProbelSource", FieldValue = Convert.ToByte(this.numStopSource.Value).ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Stop, FieldName = "ProbelServerId", FieldValue = this.SelectedProbelServer.ID.ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Stop, FieldName = "ProbelDestination", FieldValue = Convert.ToByte(this.numStopDestination.Value).ToString()});
+                returnValue.Add(new PlaylistProbel {PhaseId = (int)PhaseType.Stop, FieldName = "ProbelSource", FieldValue = Convert.ToByte(this.numStopSource.Value).ToString()});
             }
 
             return returnValue;

@@ -359,8 +359,7 @@ namespace PelnoVex.Manager.Views.Modules
 
         /// <summary>
         /// Each list replaces the combo box items only when it is non-empty. An empty or null
-        /// result leaves the earlier items and selection in place. The arguments true and 3 are
-        /// passed to the repositories as they stand.
+        /// result leaves the earlier items and selection in place.
         /// </summary>
         private void ReloadData()
         {
@@ -371,7 +370,7 @@ namespace PelnoVex.Manager.Views.Modules
                 cmbChannels.SelectedItem = channels[0];
             }
 
-            templates = editorRepository.GetTemplates(true, 3);
+            templates = editorRepository.GetTemplates(true, (int)Shared.Enums.ModuleType.Rolls);
             if (templates?.Count > 0)
             {
                 cmbTemplates.ItemsSource = templates;
@@ -408,12 +407,12 @@ namespace PelnoVex.Manager.Views.Modules
         }
 
         /// <summary>
-        /// The type list { 2 } is passed to the mapping service unchanged. The result is stored so
+        /// Only the collection field type is passed to the mapping service. The result is stored so
         /// a later Apply uses the same mappings that are on screen.
         /// </summary>
         private void ReloadMappings()
         {
-            var types = new List<int> { 2 };
+            var types = new List<int> { (int)Shared.Enums.FieldType.Collection };
             dynamicFieldsMappings = mappingService.ReloadMappings(selectedTemplate, ucDataSource.SelectedDataSource, ucDataSource.DataSourceData, types);
             ucMapping.icMappings.ItemsSource = dynamicFieldsMappings;
         }
@@ -435,12 +434,11 @@ namespace PelnoVex.Manager.Views.Modules
         /// </summary>
         private Dictionary<string, string> GetAdditionalParams()
         {
-            var parameters = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "refreshInterval", Math.Abs(Convert.ToInt32(slRefreshInterval.Value) - 110).ToString() },
                 { "difference", txtGap.Text }
             };
-            return parameters;
         }
 
         /// <summary>

@@ -151,21 +151,21 @@ namespace PelnoVex.Manager.Windows.Admin
                 // Throws if the selection is cleared to null; the catch logs and shows the error.
                 switch (dataSourceType.ID)
                 {
-                    case (byte)Shared.Enums.DataSourceType.TextFile:
+                    case (int)Shared.Enums.DataSourceType.TextFile:
                         lblFieldDelimiter.Visibility = Visibility.Collapsed;
                         txtFieldDelimiter.Visibility = Visibility.Collapsed;
                         lblTab.Visibility = Visibility.Collapsed;
                         txtTab.Visibility = Visibility.Collapsed;
                         break;
 
-                    case (byte)Shared.Enums.DataSourceType.CsvFile:
+                    case (int)Shared.Enums.DataSourceType.CsvFile:
                         lblFieldDelimiter.Visibility = Visibility.Visible;
                         txtFieldDelimiter.Visibility = Visibility.Visible;
                         lblTab.Visibility = Visibility.Collapsed;
                         txtTab.Visibility = Visibility.Collapsed;
                         break;
 
-                    case (byte)Shared.Enums.DataSourceType.ExcelFile:
+                    case (int)Shared.Enums.DataSourceType.ExcelFile:
                         lblFieldDelimiter.Visibility = Visibility.Collapsed;
                         txtFieldDelimiter.Visibility = Visibility.Collapsed;
                         lblTab.Visibility = Visibility.Visible;

@@ -47,9 +47,9 @@ public partial class ItemEditWindow
 
             if (cmbFieldTypes.SelectedItem is FieldType fieldType)
             {
-                // Field type 3 takes a file path instead of typed text, so the text box is
+                // The image field type takes a file path instead of typed text, so the text box is
                 // disabled and the browse button enabled.
-                if (fieldType.ID == 3)
+                if (fieldType.ID == (int)PelnoVex.Shared.Enums.FieldType.Image)
                 {
                     txtTemplateItemText.IsEnabled = false;
                     btnPath.IsEnabled = true;

@@ -55,7 +55,7 @@ namespace PelnoVex.Manager.Windows.Editor
             _unitTypeId = unitTypeId;
             _presetType = presetType;
             // Unit type id 2 gives "px"; any other value, including null, gives "em".
-            _unitString = _unitTypeId == 2 ? "px" : "em";
+            _unitString = _unitTypeId == (int)PelnoVex.Shared.Enums.UnitType.Pixel ? "px" : "em";
             Title = _presetType.ToString();
             chkSet.Content = _presetType.ToString();
 

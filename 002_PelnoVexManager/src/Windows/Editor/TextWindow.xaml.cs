@@ -66,7 +66,7 @@ namespace PelnoVex.Manager.Windows.Editor
 
             // Unit type id 2 gives "px" for all three unit boxes; any other value, including null,
             // gives "em".
-            txtFontSizeUnit.Text = txtTextShadowSizeUnit.Text = txtTextShadowBlurUnit.Text = _unitTypeId == 2 ? "px" : "em";
+            txtFontSizeUnit.Text = txtTextShadowSizeUnit.Text = txtTextShadowBlurUnit.Text = _unitTypeId == (int)PelnoVex.Shared.Enums.UnitType.Pixel ? "px" : "em";
         }
 
         /// <summary>
