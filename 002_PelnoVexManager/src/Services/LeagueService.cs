@@ -125,8 +125,7 @@ namespace PelnoVex.Manager.Services
             // Page numbers are 1-based: page size 10, page 3 skips 20 items and takes items 21 to
             // 30. A page past the end gives an empty list, and page 0 or a negative number gives a
             // negative skip, which Skip treats as zero, so the first page is returned.
-            var result = data.Skip(pageSize * (pageNumber-1)).Take(pageSize).ToList();
-            return result;
+            return data.Skip(pageSize * (pageNumber-1)).Take(pageSize).ToList();
         }
     }
 }

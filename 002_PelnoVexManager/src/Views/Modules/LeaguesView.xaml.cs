@@ -319,8 +319,7 @@ namespace PelnoVex.Manager.Views.Modules {
                     return;
                 }
                 OpenFileDialog dialog = new OpenFileDialog();
-                System.Nullable<bool> result = dialog.ShowDialog();
-                if (result == true) {
+                if (dialog.ShowDialog() == true) {
                     UiHelper.SetBusyState();
                     int round = Convert.ToInt32(numRound.Value);
                     importService.ImportMatches(dialog.FileName, selectedSeason.ID, round);
@@ -521,9 +520,7 @@ namespace PelnoVex.Manager.Views.Modules {
                 cmbSeasons.ItemsSource = seasons;
                 cmbSeasons.SelectedItem = seasons[0];
             }
-            // The arguments true and 5 are passed through unchanged. Their meaning lies in the
-            // repository.
-            templates = editorRepository.GetTemplates(true, 5);
+            templates = editorRepository.GetTemplates(true, (int)ModuleType.Leagues);
             if (templates?.Count > 0) {
                 cmbTemplates.ItemsSource = templates;
                 cmbTemplatesRow.ItemsSource = templates;

@@ -50,8 +50,7 @@ namespace PelnoVex.Manager.Windows.Admin
             try
             {
                 OpenFileDialog openFileDialog = new();
-                var result = openFileDialog.ShowDialog();
-                if (result == true)
+                if (openFileDialog.ShowDialog() == true)
                 {
                     // Strips the Images folder under the application base directory so a file
                     // picked there is stored as a path relative to it; a file outside that folder

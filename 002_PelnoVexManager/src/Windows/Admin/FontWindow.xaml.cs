@@ -49,8 +49,7 @@ namespace PelnoVex.Manager.Windows.Admin
                 {
                     Filter = "Web fonts (*.eot, *.ttf, *.woff, *.woff2) | *.eot; *.ttf; *.woff; *.woff2"
                 };
-                var result = openFileDialog.ShowDialog();
-                if (result == true)
+                if (openFileDialog.ShowDialog() == true)
                 {
                     // Strips the Fonts folder under the application base directory so a font
                     // picked there is stored relative to it; a font elsewhere keeps its absolute

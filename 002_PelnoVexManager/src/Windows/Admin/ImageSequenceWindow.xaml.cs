@@ -73,12 +73,12 @@ namespace PelnoVex.Manager.Windows.Admin
                 if (imageDialog.ShowDialog() == true)
                 {
                     var paths = string.Empty;
-                    foreach (var filter in imageDialog.FileNames)
+                    foreach (var fileName in imageDialog.FileNames)
                     {
                         // Files under the application's Images folder are stored relative to it,
                         // so BaseDirectory\Images\a.png becomes "a.png". Files elsewhere keep
                         // their full path.
-                        var path = filter.Replace(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images"), string.Empty);
+                        var path = fileName.Replace(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images"), string.Empty);
                         if (path.StartsWith("\\")) path = path.TrimStart('\\');
 
                         paths += $"{path};";
