@@ -61,12 +61,9 @@ namespace PelnoVex.Updater
             {
                 foreach (var parameter in parameters)
                 {
-                    string fileName = parameter.FileName;
-                    string ftpPath = parameter.FtpPath;
-
                     try
                     {
-                        FtpHelper.DownloadFile(fileName, ftpPath, _localTempFolder);
+                        FtpHelper.DownloadFile(parameter.FileName, parameter.FtpPath, _localTempFolder);
                     }
                     catch (Exception ex)
                     {
